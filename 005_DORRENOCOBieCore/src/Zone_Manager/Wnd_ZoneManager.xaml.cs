@@ -1,6 +1,4 @@
 using BIT.GraphicElements;
-using BIT.GraphicElements.PWI;
-using BIT.GraphicElements.QTO;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Zone_Manager;
 using DORRENO.COBie.Core.Zone_Manager.Enums;
