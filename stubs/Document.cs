@@ -54,6 +54,8 @@ namespace Autodesk.Revit.DB
         internal Transaction OpenTransaction;
         internal int OpenSubTransactions;
         internal int OpenGroups;
+        internal List<ElementId> SelectedIds = new List<ElementId>();
+        internal View ActiveView;
 
         // Stand-in: a new open document of the application (a new application when none is given), registered under
         // its path so that Application.OpenDocumentFile finds it again after Close. A project document holds its
@@ -74,7 +76,7 @@ namespace Autodesk.Revit.DB
             }
             else
             {
-                ProjectInformation = AddElement(new ProjectInfo { Name = "Project Information" }, BuiltInCategory.OST_ProjectInformation);
+                ProjectInformation = AddElement(new ProjectInfo { Name = "Project Name" }, BuiltInCategory.OST_ProjectInformation);
             }
 
             Application.Documents.Insert(this);

@@ -69,9 +69,14 @@ namespace Autodesk.Revit.UI
 
         public Document Document { get; }
 
-        public Selection.Selection Selection { get; } = new Selection.Selection();
+        // The selection and the active view belong to the document, whichever UIDocument reads them.
+        public Selection.Selection Selection => new Selection.Selection(Document);
 
-        public View ActiveView { get; set; }
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set => Document.ActiveView = value;
+        }
 
         public void ShowElements(ICollection<ElementId> elementIds)
         {
@@ -344,11 +349,16 @@ namespace Autodesk.Revit.UI.Selection
 {
     public class Selection
     {
-        private List<ElementId> ids = new List<ElementId>();
+        private readonly Document doc;
 
-        public ICollection<ElementId> GetElementIds() => ids.ToList();
+        internal Selection(Document doc)
+        {
+            this.doc = doc;
+        }
 
-        public void SetElementIds(ICollection<ElementId> elementIds) => ids = elementIds.ToList();
+        public ICollection<ElementId> GetElementIds() => doc.SelectedIds.ToList();
+
+        public void SetElementIds(ICollection<ElementId> elementIds) => doc.SelectedIds = elementIds.ToList();
     }
 }
 
