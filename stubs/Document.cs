@@ -381,6 +381,11 @@ namespace Autodesk.Revit.DB
 
         public bool Insert(T item)
         {
+            if (item == null)
+            {
+                throw new ArgumentNullException(nameof(item));
+            }
+
             if (Contains(item))
             {
                 return false;

@@ -357,7 +357,8 @@ namespace Autodesk.Revit.DB
 
         public bool Contains(Definition key) => Entries.Any(x => Same(x.Key, key));
 
-        public Binding get_Item(Definition key) => Entries.FirstOrDefault(x => Same(x.Key, key)).Value;
+        // A copy: a change to its categories counts once it is inserted again.
+        public Binding get_Item(Definition key) => CopyOf(Entries.FirstOrDefault(x => Same(x.Key, key)).Value);
 
         [IndexerName("ItemByDefinition")]
         public Binding this[Definition key] => get_Item(key);
@@ -412,19 +413,24 @@ namespace Autodesk.Revit.DB
         private void Put(Definition key, Binding item)
         {
             List<KeyValuePair<Definition, Binding>> entries = Entries.Where(x => !Same(x.Key, key)).ToList();
-            if (item is ElementBinding eb)
+            if (item != null)
             {
-                entries.Add(new KeyValuePair<Definition, Binding>(key, eb is TypeBinding ? (Binding)new TypeBinding(Copy(eb.Categories)) : new InstanceBinding(Copy(eb.Categories))));
+                entries.Add(new KeyValuePair<Definition, Binding>(key, CopyOf(item)));
             }
 
             doc.Track(Entries, entries, x => Entries = x);
         }
 
-        private static CategorySet Copy(CategorySet set)
+        private static Binding CopyOf(Binding binding)
         {
-            CategorySet copy = new CategorySet();
-            set.ToList().ForEach(x => copy.Insert(x));
-            return copy;
+            if (!(binding is ElementBinding eb))
+            {
+                return binding;
+            }
+
+            CategorySet set = new CategorySet();
+            eb.Categories.ToList().ForEach(x => set.Insert(x));
+            return eb is TypeBinding ? (Binding)new TypeBinding(set) : new InstanceBinding(set);
         }
     }
 
