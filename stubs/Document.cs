@@ -47,6 +47,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly SortedDictionary<int, Element> elements = new SortedDictionary<int, Element>();
         private readonly string title;
+        private readonly Units units = new Units();
         private int nextId = 100000;
         internal readonly List<Action> Undo = new List<Action>();
         internal readonly List<FailureMessage> Pending = new List<FailureMessage>();
@@ -118,8 +119,6 @@ namespace Autodesk.Revit.DB
         // Stand-in: the user worksets (FilteredWorksetCollector reads them).
         public List<Workset> Worksets { get; } = new List<Workset>();
 
-        public Units Units { get; set; } = new Units();
-
         internal IEnumerable<Element> AllElements => elements.Values;
 
         // Stand-in: adds a built element (no transaction needed) and gives it its id, document and category.
@@ -189,7 +188,8 @@ namespace Autodesk.Revit.DB
             return new List<ElementId> { elementId };
         }
 
-        public Units GetUnits() => Units;
+        // The document's own units: a test may set their format options (the project units) on them.
+        public Units GetUnits() => units;
 
         public IList<FailureMessage> GetWarnings() => Warnings.ToList();
 
