@@ -175,7 +175,7 @@ namespace DORRENO.Revit.ClassificationManager
         {
           setErrors.Add(new Exception(string.Format(
               Cmel.Warning_IncorrectSystemTypeFamily,
-              CmEnum.GetDisplayFunction(sysCurrent.Function))));
+              CmEnum.DisplayNames.GetDisplayFunction(sysCurrent.Function))));
         }
       }
       else
@@ -301,7 +301,7 @@ namespace DORRENO.Revit.ClassificationManager
         else
         {
           setErrors.Add(new Exception(string.Format(Cmel.Warning_IncorrectSystemTypeFamily,
-                CmEnum.GetDisplayFunction(sysCurrent.Function))));
+                CmEnum.DisplayNames.GetDisplayFunction(sysCurrent.Function))));
         }
       }
       else

@@ -25,7 +25,7 @@ namespace DORRENO.Revit.ClassificationManager
             ParameterType.Text, ParameterType.Integer, ParameterType.Number, ParameterType.URL, ParameterType.YesNo
         };
 
-        public static XSManager GetXSManager(Document doc)
+        public static XSManager GetXSManager(this Document doc)
         {
             if (_xs == null || !_xs.RevitDoc.IsValidObject || !_xs.RevitDoc.Equals(doc))
             {
@@ -79,7 +79,7 @@ namespace DORRENO.Revit.ClassificationManager
             return retVal;
         }
 
-        public static string GetExcelPath(XSManager xs)
+        public static string GetExcelPath(this XSManager xs)
         {
             var part = xs.GetFieldData(SharedItems.FnExcelPath, true, res.TransactionName_SetExtensible);
             if (part.Contains("|"))

@@ -204,7 +204,7 @@ public class CmdSetup : IExternalCommand
                 AutodeskMessagebox.Show(
                     CMResources.Application_Title_Short,
                     CMResources.Warning_SharedParameterFailedMainText,
-                    CMResources.Warning_SharedParameterFailed);
+                    string.Format(CMResources.Warning_SharedParameterFailed, string.Empty));
                 return Result.Failed;
             }
 

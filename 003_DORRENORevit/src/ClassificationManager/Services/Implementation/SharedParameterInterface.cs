@@ -113,13 +113,6 @@ namespace DORRENO.Revit.ClassificationManager.Services.Implementation
                         Binding binding;
                         switch (key)
                         {
-                            case SystemFunctions.Spaces:
-                                //Spaces
-                                var spaceCategory = new CategorySet();
-                                spaceCategory.Insert(doc.Settings.Categories.get_Item(BuiltInCategory.OST_MEPSpaces));
-
-                                binding = doc.Application.Create.NewInstanceBinding(spaceCategory);
-                                break;
                             case SystemFunctions.Zones:
                                 //Zones
                                 var zoneCategory = new CategorySet();

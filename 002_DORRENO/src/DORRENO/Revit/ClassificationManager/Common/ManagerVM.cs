@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using JetBrains.Annotations;
+using BIT.GraphicElements;
 using DORRENO.Revit.ClassificationManager.Common.Localization;
 using DORRENO.Revit.ClassificationManager.Common.XlConnector;
 
@@ -319,7 +320,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
             return LoadExcelFile(db);
         }
 
-        public void SetTabEnable(bool hasSpaces, bool hasProducts, bool hasCoBie, bool isFamily, bool isContacts, bool isSelectionChange)
+        public void SetTabEnable(bool hasSpaces, bool hasProducts, bool hasCoBie, bool isFamily, bool isContacts, bool isSelectionChange = false)
         {
             _hasSpaces = hasSpaces;
             _hasProducts = hasProducts;

@@ -17,6 +17,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
             }
         }
         public static string LocalDbFolder => GetSetting("Defaults", "LocalDbFolder");
+        public static bool ShowDebuggingTools => bool.TryParse(GetSetting("Defaults", "ShowDebuggingTools"), out var show) && show;
 
         private static void Initialize()
         {

@@ -374,7 +374,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
                     {
                         return new XlError(XlError.ErType.RowDoesNotExist, $"The row '{styleRow}' does not exist", null);
                     }
-                    var newRow = new Row { RowIndex = new UInt32Value(2) };
+                    var newRow = new Row { RowIndex = new UInt32Value(2U) };
                     _mySd.Append(new List<Row>()
                     {
                         newRow

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using DORRENO.Revit.ClassificationManager.Common.DataModel;
 using DORRENO.Revit.ClassificationManager.Common.Localization;
 using DORRENO.Revit.ClassificationManager.Common.XlConnector;
-using Enums;
+using DORRENO.Revit.ClassificationManager.Common.Enums;
 
 namespace DORRENO.Revit.ClassificationManager.Common.Services.Implementation {
     public class ParameterDataProvider : IParameterDataProvider {
@@ -194,7 +194,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.Services.Implementation {
             }
             XlFile file = new XlFile(db.LocalPath, false);
             if (file.LoadError != null) {
-                throw new Exception(CMResources.Warning_LoadFailed + file.LoadError.UIText, file.LoadError.Ex);
+                throw new Exception(string.Format(CMResources.Warning_LoadFailed, file.LoadError.UIText), file.LoadError.Ex);
             }
 
             return file;
