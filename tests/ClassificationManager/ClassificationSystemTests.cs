@@ -65,24 +65,16 @@ namespace DORRENO.Tests.ClassificationManager
 		[Fact]
 		public void CategoryFilterShowsTheEntriesOfTheCategoryWithTheirParentsAndChildren()
 		{
-			SharedItems.CategoryIdMap[-2001320] = "Structural Framing";
-			List<ClassificationSystem> systems;
-			try
-			{
-				systems = Load(TestWorkbook.Sample());
-			}
-			finally
-			{
-				SharedItems.CategoryIdMap.Remove(-2001320);
-			}
+			// The ids stand for themselves here: SharedItems.CategoryIdMap, which names them, is filled in Revit.
+			var systems = Load(TestWorkbook.Sample());
 			var products = systems[0];
 			IEnumerable<string> Visible() => new[] { "Pr_20", "Pr_20_29", "Pr_20_29_03", "Pr_30" }.Where(x => products.FindEntry(x).IsVisible);
 
 			Assert.True(products.ShowCategoryFilter);
 			Assert.False(systems[1].ShowCategoryFilter);
-			Assert.Equal(new[] { ClassificationSystem.AnyCategory, "-2000023", "Structural Framing" }, products.CategoryOptions);
+			Assert.Equal(new[] { ClassificationSystem.AnyCategory, "-2000023", "-2001320" }, products.CategoryOptions);
 
-			products.CategoryFilter = "Structural Framing";
+			products.CategoryFilter = "-2001320";
 			Assert.Equal(-2001320, products.CategoryFilterId);
 			Assert.Equal(new[] { "Pr_20", "Pr_20_29", "Pr_20_29_03" }, Visible());
 

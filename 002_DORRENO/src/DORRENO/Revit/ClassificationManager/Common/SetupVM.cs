@@ -37,7 +37,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
         /// <summary>
         ///     Where the recently used workbooks are listed, one path a line, the latest first.
         /// </summary>
-        public static string RecentFilesPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        private static string RecentFilesPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             "DORRENO", "ClassificationManager", "RecentFiles.txt");
 
         public ObservableCollection<ClassificationDatabase> RecentDbs { get; }

@@ -32,7 +32,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
         /// <summary>
         ///     The folder of the local copies of the workbooks and of the local shared parameter file.
         /// </summary>
-        public static string CacheFolder => Path.Combine(Path.GetTempPath(), "DORRENO", "ClassificationManager");
+        internal static string CacheFolder => Path.Combine(Path.GetTempPath(), "DORRENO", "ClassificationManager");
 
         /// <summary>
         ///     The local shared parameter file Setup binds from after the workbook's own parameters; created empty

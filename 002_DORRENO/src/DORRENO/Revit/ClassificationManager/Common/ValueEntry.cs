@@ -11,13 +11,13 @@ namespace DORRENO.Revit.ClassificationManager.Common
     {
         public ValueEntry(ClassificationSystem owner, string key)
         {
-            Owner = owner;
+            _owner = owner;
             Key = key;
         }
 
-        #region Properties
+        private readonly ClassificationSystem _owner;
 
-        public ClassificationSystem Owner { get; }
+        #region Properties
 
         public string Key { get; }
 
@@ -62,10 +62,10 @@ namespace DORRENO.Revit.ClassificationManager.Common
             }
         }
 
+        private bool _isSelected;
         /// <summary>
         ///     Selecting an entry makes it the owner's selected value.
         /// </summary>
-        private bool _isSelected;
         public bool IsSelected
         {
             get { return _isSelected; }
@@ -74,15 +74,15 @@ namespace DORRENO.Revit.ClassificationManager.Common
                 if (_isSelected == value) { return; }
                 _isSelected = value;
                 OnPropertyChanged(nameof(IsSelected));
-                if (value) { Owner.SelectedValue = this; }
-                else if (Owner.SelectedValue == this) { Owner.SelectedValue = null; }
+                if (value) { _owner.SelectedValue = this; }
+                else if (_owner.SelectedValue == this) { _owner.SelectedValue = null; }
             }
         }
 
+        private bool _isVisible = true;
         /// <summary>
         ///     False when the owner's category filter hides the entry.
         /// </summary>
-        private bool _isVisible = true;
         public bool IsVisible
         {
             get { return _isVisible; }
