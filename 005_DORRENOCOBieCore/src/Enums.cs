@@ -13,7 +13,7 @@ namespace DORRENO.COBie.Core
         /// <summary>
         /// Get a display name for an enum from this collection
         /// </summary>
-        public static string GetDisplayValue(object convEnum)
+        public static string GetDisplayValue(this object convEnum)
         {
             if (convEnum is LinearUnit un)
             {
@@ -879,7 +879,9 @@ namespace DORRENO.COBie.Core
         {
             Extension,
             Toolkit,
-            Custom
+            Custom,
+            FM,
+            CobNone
         }
 
         public enum ParameterTypes

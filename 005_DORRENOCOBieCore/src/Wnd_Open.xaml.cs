@@ -1,4 +1,5 @@
 using System.Linq;
+using BIT.GraphicElements;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;

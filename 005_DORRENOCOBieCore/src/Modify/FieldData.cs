@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using DORRENO.COBie.Core.Enums;
+using static DORRENO.COBie.Core.Enums;
 
 namespace DORRENO.COBie.Core.Modify
 {

@@ -1,6 +1,6 @@
 using BIT.GraphicElements;
 using DORRENO.COBie.Core.Contacts;
-using DORRENO.COBie.Core.Enums;
+using static DORRENO.COBie.Core.Enums;
 using DORRENO.COBie.Core.Localization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DORRENO.COBie.Core.Enums;
+using static DORRENO.COBie.Core.Enums;
 
 namespace DORRENO.COBie.Core.Settings
 {

@@ -1,7 +1,7 @@
 using BIT.GraphicElements;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Zone_Manager;
-using DORRENO.COBie.Core.Zone_Manager.Enums;
+using static DORRENO.COBie.Core.Enums;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -406,6 +406,12 @@ namespace DORRENO.COBie.Core.Zone_Manager
             double dX = currentLocation.X - _initialClickPoint.X;
             double dY = currentLocation.Y - _initialClickPoint.Y;
             return System.Math.Sqrt(dX * dX + dY * dY);
+        }
+
+        private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            _vm.SelectedItems.Clear();
+            if (e.NewValue != null) _vm.SelectedItems.Add(e.NewValue);
         }
 
         private void BrdBlackout_PreviewMouseDown(object sender, MouseButtonEventArgs e)
