@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using BIT.GraphicElements;
+using DORRENO.COBie.Core.Contacts;
+using DORRENO.COBie.Core.Localization;
+using Xunit;
+using static BIT.GraphicElements.AutodeskMessagebox;
+using static DORRENO.COBie.Core.Enums;
+
+namespace DORRENO.Tests.COBieCore
+{
+	[Collection("MessageBox")]
+	public class ContactDialogVMTests
+	{
+		static void Fill(Contact c, string email)
+		{
+			c.Email.Value = email;
+			c.Creator.Value = email;
+			foreach (var f in c.AllFields.Where(x => x.DataType == ColumnTypes.Company || x.DataType == ColumnTypes.Phone || x.DataType == ColumnTypes.Category))
+				f.Value = "x";
+		}
+
+		static List<string> WithMessageBox(System.Action action)
+		{
+			var shown = new List<string>();
+			var saved = AutodeskMessagebox.Presenter;
+			AutodeskMessagebox.Presenter = (title, main, content, image, buttons, def, cancel) => { shown.Add(main); return AutodeskMessageboxResults.OK; };
+			try { action(); }
+			finally { AutodeskMessagebox.Presenter = saved; }
+			return shown;
+		}
+
+		[Fact]
+		public void CreatesRefusesIncompleteContactAndSavesItOnceComplete()
+		{
+			var vm = new ContactDialogVM();
+			ContactDialogVM savedVm = null;
+			vm.SaveContacts += s => savedVm = s;
+			vm.CreateNewContact();
+			var contact = vm.EditingContact;
+			Assert.Same(contact, vm.Contacts.Single());
+
+			contact.Email.Value = "jane@example.com";
+			var shown = WithMessageBox(() => Assert.False(vm.SaveCurrent()));
+
+			Assert.Equal(new[] { CobieResources.Warning_InvalidContactsTitle }, shown);
+			Assert.Null(savedVm);
+			Assert.True(contact.HasValidationError);
+			var missing = new[] { ColumnTypes.Category, ColumnTypes.Company, ColumnTypes.Phone, ColumnTypes.CreatedBy }.Select(x => x.GetDisplayValue());
+			Assert.Equal(string.Format(CobieResources.Validation_Contact_MissingFields, string.Join(", ", missing)), contact.ValidationText);
+			Assert.All(missing, m => Assert.Contains(m, contact.ValidationText));
+			Assert.Contains("jane@example.com", contact.Creator.CreatedByOptions);
+
+			Fill(contact, "jane@example.com");
+			Assert.True(vm.IsDirty);
+			Assert.Empty(WithMessageBox(() => Assert.True(vm.SaveCurrent())));
+			Assert.Same(vm, savedVm);
+			Assert.False(contact.HasValidationError);
+			Assert.False(vm.IsDirty);
+		}
+
+		[Fact]
+		public void RefusesDuplicateEmailAndInvalidEmail()
+		{
+			var vm = new ContactDialogVM();
+			vm.CreateNewContact();
+			Fill(vm.EditingContact, "same@example.com");
+			vm.CreateNewContact();
+			Fill(vm.EditingContact, "same@example.com");
+
+			var shown = WithMessageBox(() => Assert.False(vm.SaveCurrent()));
+
+			Assert.Single(shown);
+			Assert.All(vm.Contacts, c => Assert.Equal(CobieResources.Validation_Contacts_EmailExists, c.ValidationText));
+
+			vm.EditingContact.Email.Value = "no-at-sign";
+			Assert.Equal(CobieResources.Warning_Contact_InvalidEmail, vm.EditingContact.ValidationText);
+			Assert.False(vm.Contacts.First().HasValidationError);
+		}
+	}
+}
