@@ -170,7 +170,7 @@ namespace DORRENO.COBie.Core.Modify
                 AllFields.Add(new FieldData(CobieSheets.All, ColumnTypes.ExternalId)
                 {
                     RootParameterName = "COBie.ExternalIdentifier",
-                    SecondRootParameter = "COBie.Type.ExtIdentifier",
+                    SecondRootParameter = "COBie.Type.ExternalIdentifier",
                 });
             }
 

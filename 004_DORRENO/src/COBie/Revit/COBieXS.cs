@@ -14,7 +14,6 @@ using DORRENO.COBie.Core.Contacts;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Settings;
 using DORRENO.COBie.Core.Zone_Manager;
-using DORRENO.COBie.Revit.Transactions;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using BIT.GraphicElements;
@@ -447,7 +446,7 @@ namespace DORRENO.COBie.Revit
             //First check for Toolkit contact upgrade and load and remove contacts if found.
             bool loaded = false;
 
-            if (docParameterMap.System == Core.Enums.ParameterSystems.Ifc)
+            if (docParameterMap.System == Core.Enums.ParameterSystems.Toolkit)
             {
                 Parameter loader = RevDoc.ProjectInformation.LookupParameter("AcCOBie_StoredCOBieContacts");
                 if (loader != null)

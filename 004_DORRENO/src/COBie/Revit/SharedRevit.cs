@@ -17,7 +17,7 @@ using JetBrains.Annotations;
 using Lumberjack;
 using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Contacts;
-using DORRENO.COBie.Core.Enums;
+using static DORRENO.COBie.Core.Enums;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Modify;
 using DORRENO.COBie.Core.Settings;
@@ -134,23 +134,23 @@ namespace DORRENO.COBie.Revit
                 case UnitTypes.Area:
                     switch (settings.Area)
                     {
-                        case AreaUnit.ReportedByRevit:
+                        case AreaUnit.Default:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, revDoc.GetUnits().GetFormatOptions(SpecTypeId.Area).GetUnitTypeId());
                             break;
 
-                        case AreaUnit.SquareFeet:
+                        case AreaUnit.SqFt:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.SquareFeet);
                             break;
 
-                        case AreaUnit.SquareInches:
+                        case AreaUnit.SqKM:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.SquareMeters) / 1000000;
                             break;
 
-                        case AreaUnit.SquareMillimeters:
+                        case AreaUnit.SqMeter:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.SquareMeters);
                             break;
 
-                        case AreaUnit.SquareMeters:
+                        case AreaUnit.SqMi:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.SquareFeet) / 27878400;
                             break;
                     }
@@ -164,23 +164,23 @@ namespace DORRENO.COBie.Revit
                 case UnitTypes.Linear:
                     switch (settings.Linear)
                     {
-                        case LinearUnit.ReportedByRevit:
+                        case LinearUnit.Default:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, revDoc.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId());
                             break;
 
-                        case LinearUnit.FeetInch:
+                        case LinearUnit.Foot:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.Feet);
                             break;
 
-                        case LinearUnit.Inches:
+                        case LinearUnit.Inch:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.Inches);
                             break;
 
-                        case LinearUnit.Meters:
+                        case LinearUnit.meter:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.Meters);
                             break;
 
-                        case LinearUnit.Millimeters:
+                        case LinearUnit.mm:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.Millimeters);
                             break;
                     }
@@ -194,11 +194,11 @@ namespace DORRENO.COBie.Revit
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.CubicFeet);
                             break;
 
-                        case VolumeUnit.CubicMeters:
+                        case VolumeUnit.CubicMeter:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, UnitTypeId.CubicMeters);
                             break;
 
-                        case VolumeUnit.GallonsUs:
+                        case VolumeUnit.Default:
                             retVal = UnitUtils.ConvertFromInternalUnits(val, revDoc.GetUnits().GetFormatOptions(SpecTypeId.Volume).GetUnitTypeId());
                             break;
                     }
@@ -248,20 +248,20 @@ namespace DORRENO.COBie.Revit
             option=stgs.SystemCategoryOption;
             switch (option)
             {
-                case SystemCategoryOptions.None:
+                case SystemCategoryOptions.LeaveBlank:
                     return string.Empty;
 
-                case SystemCategoryOptions.CM_UniFormat2010:
+                case SystemCategoryOptions.CMUniFormat:
                     pCategory = e.LookupParameter("Classification.UniFormat.II.Number");
                     pCategoryName = e.LookupParameter("Classification.UniFormat.II.Description");
                     break;
 
-                case SystemCategoryOptions.CM_Uniclass2:
+                case SystemCategoryOptions.CMUniclassSs:
                     pCategory = e.LookupParameter("Classification.Uniclass.Ss.Number");
                     pCategoryName = e.LookupParameter("Classification.Uniclass.Ss.Description");
                     break;
 
-                case SystemCategoryOptions.CM_OmniClass:
+                case SystemCategoryOptions.CMOmniClass21:
                     pCategory = e.LookupParameter("Classification.OmniClass.21.Number");
                     pCategoryName = e.LookupParameter("Classification.OmniClass.21.Description");
                     break;
@@ -335,13 +335,13 @@ namespace DORRENO.COBie.Revit
         {
             switch (docXs.GetSettingVM(docParameterMap).IDType)
             {
-                case IDStyle.UniqueID:
+                case IDStyle.GlobalId:
                     return e.UniqueId;
 
-                case IDStyle.RevitID:
+                case IDStyle.RevitId:
                     return e.Id.IntegerValue.ToString();
 
-                case IDStyle.ExternalIdentifier:
+                case IDStyle.Mapped:
                     return GetExportParameterValue(e, e is ElementType ? "COBie.Type.ExternalIdentifier" : "COBie.ExternalIdentifier", docParameterMap, docXs, ref errorParams);
             }
 
@@ -949,95 +949,122 @@ namespace DORRENO.COBie.Revit
         {
             return new ObservableCollection<CategoryData>
             {
-                GetCategoryData(doc, BuiltInCategory.OST_DuctTerminal, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Assemblies, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_CableTrayFitting, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_CableTray, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_Casework, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Ceilings, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Columns, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_CommunicationDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_ConduitFitting, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_Conduit, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_CurtainWallPanels, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_CurtainWallMullions, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_DataDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Doors, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_DuctAccessory, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_DuctFitting, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_DuctInsulations, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_DuctLinings, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_PlaceHolderDucts, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_DuctCurves, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_ElectricalEquipment, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_ElectricalFixtures, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Entourage, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricationContainment, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricationDuctwork, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricationHangers, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricationPipework, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricationDuctworkInsulation, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FireAlarmDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FlexDuctCurves, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_FlexPipeCurves, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_Floors, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Furniture, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FurnitureSystems, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_GenericModel, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_LightingDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_LightingFixtures, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Mass, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassExteriorWall, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassFloor, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassGlazing, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassInteriorWall, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassRoof, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MassShade, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_MechanicalEquipment, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_NurseCallDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Parking, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_PipeAccessory, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_PipeFitting, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_PipeCurves, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace),
-                GetCategoryData(doc, BuiltInCategory.OST_Planting, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_PlumbingFixtures, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_RailingHandRail, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_RailingSupport, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_RailingTermination, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_RailingTopRail, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StairsRailing, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Ramps, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Roads, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Fascia, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Gutter, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_RoofSoffit, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Roofs, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_SecurityDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Site, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_SiteProperty, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_SpecialityEquipment, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Sprinklers, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StairsLandings, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StairsRuns, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StairsSupports, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Stairs, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_AreaRein, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructuralColumns, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructConnections, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricAreas, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_FabricReinforcement, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructuralFoundation, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructuralFraming, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_PathRein, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Rebar, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructuralStiffener, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_StructuralTruss, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_TelephoneDevices, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_VerticalCirculation, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Walls, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Windows, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom, RoomOptionTypes.RoomAsRoom),
-                GetCategoryData(doc, BuiltInCategory.OST_Wire, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace, RoomOptionTypes.RoomAsSpace)
+                GetCategoryData(doc, BuiltInCategory.OST_DuctTerminal, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Assemblies, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_CableTrayFitting, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_CableTray, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_Casework, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Ceilings, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Columns, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_CommunicationDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_ConduitFitting, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_Conduit, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_CurtainWallPanels, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_CurtainWallMullions, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_DataDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Doors, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_DuctAccessory, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_DuctFitting, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_DuctInsulations, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_DuctLinings, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_PlaceHolderDucts, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_DuctCurves, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_ElectricalEquipment, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_ElectricalFixtures, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Entourage, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricationContainment, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricationDuctwork, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricationHangers, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricationPipework, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricationDuctworkInsulation, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FireAlarmDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FlexDuctCurves, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_FlexPipeCurves, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_Floors, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Furniture, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FurnitureSystems, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_GenericModel, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_LightingDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_LightingFixtures, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Mass, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassExteriorWall, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassFloor, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassGlazing, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassInteriorWall, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassRoof, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MassShade, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_MechanicalEquipment, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_NurseCallDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Parking, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_PipeAccessory, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_PipeFitting, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_PipeCurves, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space),
+                GetCategoryData(doc, BuiltInCategory.OST_Planting, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_PlumbingFixtures, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_RailingHandRail, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_RailingSupport, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_RailingTermination, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_RailingTopRail, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StairsRailing, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Ramps, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Roads, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Fascia, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Gutter, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_RoofSoffit, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Roofs, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_SecurityDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Site, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_SiteProperty, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_SpecialityEquipment, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Sprinklers, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StairsLandings, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StairsRuns, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StairsSupports, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Stairs, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_AreaRein, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructuralColumns, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructConnections, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricAreas, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_FabricReinforcement, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructuralFoundation, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructuralFraming, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_PathRein, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Rebar, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructuralStiffener, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_StructuralTruss, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_TelephoneDevices, RoomOptionTypes.Room, RoomOptionTypes.Space, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_VerticalCirculation, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Walls, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Windows, RoomOptionTypes.Room, RoomOptionTypes.Room, RoomOptionTypes.Room),
+                GetCategoryData(doc, BuiltInCategory.OST_Wire, RoomOptionTypes.Space, RoomOptionTypes.Space, RoomOptionTypes.Space)
             };
+        }
+
+        /// <summary>
+        /// The parameters of the elements and types of each category the parameter map uses (attributes and mapping browse).
+        /// </summary>
+        public static List<CategoryParameterData> GetParamsByCategory(ParameterMap map, Document doc, COBieXS docXs)
+        {
+            List<CategoryParameterData> retVal = new List<CategoryParameterData>();
+            foreach (CategoryCheckData cat in docXs.GetCategoryValues().Where(x => map.Mappings.Any(y => y.BICategories.Contains(x.CategoryId))))
+            {
+                CategoryParameterData catData = new CategoryParameterData(cat.CategoryId, ((BuiltInCategory)cat.CategoryId).ToString())
+                {
+                    CatName = cat.CategoryName
+                };
+                foreach (Element e in new FilteredElementCollector(doc).OfCategory((BuiltInCategory)cat.CategoryId))
+                {
+                    foreach (Parameter p in e.Parameters)
+                    {
+                        catData.AddParameter(p.Definition.Name, !(e is ElementType), (int)p.Definition.ParameterType,
+                            (int)((p.Definition as InternalDefinition)?.BuiltInParameter ?? BuiltInParameter.INVALID));
+                    }
+                }
+
+                retVal.Add(catData);
+            }
+
+            return retVal;
         }
 
         public static void UpdateSettingCategoryNames(SettingManager stgs, Document doc)
@@ -1066,14 +1093,14 @@ namespace DORRENO.COBie.Revit
             if (string.IsNullOrEmpty(xml))
             {
                 bool isToolkit = ProjectUsesToolkit(doc);
-                sType = isToolkit ? ParameterSystems.Toolkit : ParameterSystems.Core;
+                sType = isToolkit ? ParameterSystems.Toolkit : ParameterSystems.Extension;
                 xml = SharedData.GetXmlFromEmbeddedFile(isToolkit
                         ? typeof(SharedData).Namespace + @".Resources.ToolkitParameterMap.xml"
                         : typeof(SharedData).Namespace + @".Resources.COBieParameterMap.xml");
             }
             else
             {
-                sType = ParameterSystems.Storage;
+                sType = ParameterSystems.Custom;
             }
 
             ParameterMap retVal = GetParameterMap(xml, docXs.GetCategoryValues());
@@ -1085,7 +1112,7 @@ namespace DORRENO.COBie.Revit
         {
             ParameterMap retVal = new ParameterMap
             {
-                System = ParameterSystems.Storage
+                System = ParameterSystems.Custom
             };
             try
             {
@@ -1141,13 +1168,13 @@ namespace DORRENO.COBie.Revit
                         case ("FirstPriority"):
                             settings.FirstPriority = Enum.IsDefined(typeof(PriorityOptions), nd.InnerText)
                                 ? (PriorityOptions)Enum.Parse(typeof(PriorityOptions), nd.InnerText)
-                                : PriorityOptions.OmniClassAlternate;
+                                : PriorityOptions.OmniClass;
                             break;
 
                         case ("SecondPriority"):
                             settings.SecondPriority = Enum.IsDefined(typeof(PriorityOptions), nd.InnerText)
                                 ? (PriorityOptions)Enum.Parse(typeof(PriorityOptions), nd.InnerText)
-                                : PriorityOptions.AssemblyCode;
+                                : PriorityOptions.AssemblyCode_Uniformat;
                             break;
 
                         case ("ThirdPriority"):
@@ -1318,7 +1345,7 @@ namespace DORRENO.COBie.Revit
                                     CategoryData data = settings.CategorySettings.FirstOrDefault(x => x.Name == nm);
                                     if (data != null)
                                     {
-                                        data.AsRoom = val == RoomOptionTypes.RoomAsRoom;
+                                        data.AsRoom = val == RoomOptionTypes.Room;
                                     }
 
                                     continue;
@@ -1351,26 +1378,26 @@ namespace DORRENO.COBie.Revit
                                         settings.CategorySettings.Add(data);
                                     }
 
-                                    data.AsRoom = val == RoomOptionTypes.RoomAsRoom;
+                                    data.AsRoom = val == RoomOptionTypes.Room;
                                 }
                             }
 
                             break;
 
                         case "NamingSpace":
-                            settings.NamingSpaces = ReadNaming(nd, NamingTypes.Space);
+                            settings.NamingSpaces = ReadNaming(nd, NamingTypes.Spaces);
                             break;
 
                         case "NamingSystem":
-                            settings.NamingSystem = ReadNaming(nd, NamingTypes.System);
+                            settings.NamingSystem = ReadNaming(nd, NamingTypes.Systems);
                             break;
 
                         case "NamingType":
-                            settings.NamingType = ReadNaming(nd, NamingTypes.Type);
+                            settings.NamingType = ReadNaming(nd, NamingTypes.Types);
                             break;
 
                         case "NamingComponent":
-                            settings.NamingComponent = ReadNaming(nd, NamingTypes.Component);
+                            settings.NamingComponent = ReadNaming(nd, NamingTypes.Components);
                             break;
 
                         case "ZoneLists":
@@ -1388,7 +1415,7 @@ namespace DORRENO.COBie.Revit
                         case "SystemCategory":
                             settings.SystemCategoryOption = Enum.IsDefined(typeof(SystemCategoryOptions), nd.InnerText)
                                 ? (SystemCategoryOptions)Enum.Parse(typeof(SystemCategoryOptions), nd.InnerText)
-                                : SystemCategoryOptions.None;
+                                : SystemCategoryOptions.LeaveBlank;
                             break;
                     }
                 }
@@ -1498,10 +1525,10 @@ namespace DORRENO.COBie.Revit
         {
             switch (field.FieldValue)
             {
-                case NameFields.RevitID:
+                case NameFields.ElementId:
                     return e.Id.IntegerValue.ToString();
 
-                case NameFields.FamilyAndTypeName:
+                case NameFields.Family:
                     switch (e)
                     {
                         case FamilySymbol fs:
@@ -1540,10 +1567,10 @@ namespace DORRENO.COBie.Revit
                         }
                     }
 
-                case NameFields.UniqueID:
+                case NameFields.GUID:
                     return e.UniqueId;
 
-                case NameFields.LevelName:
+                case NameFields.Level:
                     Level lvl = GetLevel(e);
                     if (lvl == null)
                     {
@@ -1552,10 +1579,10 @@ namespace DORRENO.COBie.Revit
 
                     return lvl.Name;
 
-                case NameFields.InputText:
+                case NameFields.Manual:
                     return field.FieldText;
 
-                case NameFields.ElementMark:
+                case NameFields.Mark:
                     Parameter pMark = e.get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
                     if (pMark == null)
                     {
@@ -1591,7 +1618,7 @@ namespace DORRENO.COBie.Revit
 
                     return ((SpatialElement)e).Number;
 
-                case NameFields.Category:
+                case NameFields.RevitCategory:
                     if (e.Category != null)
                     {
                         return e.Category.Name;
@@ -1599,7 +1626,7 @@ namespace DORRENO.COBie.Revit
 
                     return string.Empty;
 
-                case NameFields.SystemClassificationName:
+                case NameFields.SystemClassification:
                     if (!(e is MEPSystem))
                     {
                         return string.Empty;
@@ -1615,7 +1642,7 @@ namespace DORRENO.COBie.Revit
 
                     return e.Name;
 
-                case NameFields.SystemTypeName:
+                case NameFields.SystemType:
                     if (!(e is MEPSystem sys))
                     {
                         return string.Empty;
@@ -1629,7 +1656,7 @@ namespace DORRENO.COBie.Revit
 
                     return sysType.Name;
 
-                case NameFields.TypeName:
+                case NameFields.Type:
                     switch (e)
                     {
                         case FamilySymbol _:
@@ -1702,7 +1729,7 @@ namespace DORRENO.COBie.Revit
         {
             switch (field.FieldValue)
             {
-                case NameFields.FamilyAndTypeName:
+                case NameFields.Family:
                     if (!string.IsNullOrEmpty(famDoc.PathName))
                     {
                         return Path.GetFileNameWithoutExtension(famDoc.PathName);
@@ -1710,10 +1737,10 @@ namespace DORRENO.COBie.Revit
 
                     return CobieResources.DefaultText_UnsavedFile;
 
-                case NameFields.InputText:
+                case NameFields.Manual:
                     return field.FieldText;
 
-                case NameFields.ElementMark:
+                case NameFields.Mark:
                     FamilyParameter fpMark = famDoc.FamilyManager.get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
                     if (fpMark == null)
                     {
@@ -1722,7 +1749,7 @@ namespace DORRENO.COBie.Revit
 
                     return e.AsString(fpMark);
 
-                case NameFields.Category:
+                case NameFields.RevitCategory:
                     if (famDoc.OwnerFamily?.Category != null)
                     {
                         return famDoc.OwnerFamily.Category.Name;
@@ -1730,7 +1757,7 @@ namespace DORRENO.COBie.Revit
 
                     return string.Empty;
 
-                case NameFields.TypeName:
+                case NameFields.Type:
                     return e.Name;
 
                 case NameFields.TypeMark:
@@ -1837,33 +1864,33 @@ namespace DORRENO.COBie.Revit
             Parameter pOption = null;
             switch (opt)
             {
-                case PriorityOptions.AssemblyCode:
+                case PriorityOptions.AssemblyCode_Uniformat:
                     pOption = e.get_Parameter(BuiltInParameter.UNIFORMAT_CODE);
                     break;
 
-                case PriorityOptions.MasterFormat:
+                case PriorityOptions.ClassificationManagerMasterformat:
                     return GetCmValue(e, "Classification.MasterFormat.Number", "Classification.MasterFormat.Description");
 
-                case PriorityOptions.OmniClass:
+                case PriorityOptions.ClassificationManagerOC21:
                     return GetCmValue(e, "Classification.OmniClass.21.Number", "Classification.OmniClass.21.Description");
 
-                case PriorityOptions.OmniClass23:
+                case PriorityOptions.ClassificationManagerOC22:
                     return GetCmValue(e, "Classification.OmniClass.22.Number", "Classification.OmniClass.22.Description");
 
-                case PriorityOptions.OmniClass31:
+                case PriorityOptions.ClassificationManagerOC23:
                     return GetCmValue(e, "Classification.OmniClass.23.Number", "Classification.OmniClass.23.Description");
 
-                case PriorityOptions.UniFormat:
+                case PriorityOptions.ClassificationManagerUniformat:
                     return GetCmValue(e, "Classification.UniFormat.II.Number", "Classification.UniFormat.II.Description");
 
                 case PriorityOptions.Keynote:
                     pOption = e.get_Parameter(BuiltInParameter.KEYNOTE_PARAM);
                     break;
 
-                case PriorityOptions.None:
+                case PriorityOptions.NA:
                     return CobieResources.DefaultText_NA;
 
-                case PriorityOptions.OmniClassAlternate:
+                case PriorityOptions.OmniClass:
                     Parameter p1 = e.get_Parameter(BuiltInParameter.OMNICLASS_CODE);
                     Parameter p2 = e.get_Parameter(BuiltInParameter.OMNICLASS_DESCRIPTION);
                     if (p1 != null && p2 != null)
@@ -1895,10 +1922,10 @@ namespace DORRENO.COBie.Revit
 
                     break;
 
-                case PriorityOptions.UniFormatAlt:
+                case PriorityOptions.UniclassPr:
                     return GetCmValue(e, "Classification.Uniclass.Pr.Number", "Classification.Uniclass.Pr.Description");
 
-                case PriorityOptions.UniFormatAlt2:
+                case PriorityOptions.UniclassEf:
                     return GetCmValue(e, "Classification.Uniclass.EF.Number", "Classification.Uniclass.EF.Description");
 
                 default:
@@ -1914,33 +1941,33 @@ namespace DORRENO.COBie.Revit
 
             switch (opt)
             {
-                case PriorityOptions.AssemblyCode:
+                case PriorityOptions.AssemblyCode_Uniformat:
                     fpOption = famDoc.FamilyManager.get_Parameter(BuiltInParameter.UNIFORMAT_CODE);
                     break;
 
-                case PriorityOptions.MasterFormat:
+                case PriorityOptions.ClassificationManagerMasterformat:
                     return GetCmValue(e, "Classification.MasterFormat.Number", "Classification.MasterFormat.Description", famDoc);
 
-                case PriorityOptions.OmniClass:
+                case PriorityOptions.ClassificationManagerOC21:
                     return GetCmValue(e, "Classification.OmniClass.21.Number", "Classification.OmniClass.21.Description", famDoc);
 
-                case PriorityOptions.OmniClass23:
+                case PriorityOptions.ClassificationManagerOC22:
                     return GetCmValue(e, "Classification.OmniClass.22.Number", "Classification.OmniClass.22.Description", famDoc);
 
-                case PriorityOptions.OmniClass31:
+                case PriorityOptions.ClassificationManagerOC23:
                     return GetCmValue(e, "Classification.OmniClass.23.Number", "Classification.OmniClass.23.Description", famDoc);
 
-                case PriorityOptions.UniFormat:
+                case PriorityOptions.ClassificationManagerUniformat:
                     return GetCmValue(e, "Classification.UniFormat.II.Number", "Classification.UniFormat.II.Description", famDoc);
 
                 case PriorityOptions.Keynote:
                     fpOption = famDoc.FamilyManager.get_Parameter(BuiltInParameter.KEYNOTE_PARAM);
                     break;
 
-                case PriorityOptions.None:
+                case PriorityOptions.NA:
                     return CobieResources.DefaultText_NA;
 
-                case PriorityOptions.OmniClassAlternate:
+                case PriorityOptions.OmniClass:
                     FamilyParameter fp1 = famDoc.FamilyManager.get_Parameter(BuiltInParameter.OMNICLASS_CODE);
                     FamilyParameter fp2 = famDoc.FamilyManager.get_Parameter(BuiltInParameter.OMNICLASS_DESCRIPTION);
                     if (fp1 != null && fp2 != null)
@@ -1972,10 +1999,10 @@ namespace DORRENO.COBie.Revit
 
                     break;
 
-                case PriorityOptions.UniFormatAlt:
+                case PriorityOptions.UniclassPr:
                     return GetCmValue(e, "Classification.Uniclass.Pr.Number", "Classification.Uniclass.Pr.Description", famDoc);
 
-                case PriorityOptions.UniFormatAlt2:
+                case PriorityOptions.UniclassEf:
                     return GetCmValue(e, "Classification.Uniclass.EF.Number", "Classification.Uniclass.EF.Description", famDoc);
 
                 default:
@@ -2076,22 +2103,22 @@ namespace DORRENO.COBie.Revit
                         retVal.AllFields.Add(new ContactField(ColumnTypes.CreatedBy, xn.InnerText));
                         continue;
                     case "POBox":
-                        retVal.AllFields.Add(new ContactField(ColumnTypes.PostalBox, xn.InnerText));
+                        retVal.AllFields.Add(new ContactField(ColumnTypes.PoBox, xn.InnerText));
                         continue;
                     case "ExternalID":
-                        retVal.AllFields.Add(new ContactField(ColumnTypes.ExternalIdentifier, xn.InnerText));
+                        retVal.AllFields.Add(new ContactField(ColumnTypes.ExternalId, xn.InnerText));
                         continue;
                     case "Classification":
-                        retVal.AllFields.Add(new ContactField(ColumnTypes.ExternalClassification, xn.InnerText));
+                        retVal.AllFields.Add(new ContactField(ColumnTypes.Category, xn.InnerText));
                         continue;
                 }
 
                 retVal.AllFields.Add(new ContactField((ColumnTypes)Enum.Parse(typeof(ColumnTypes), xn.Name), xn.InnerText));
             }
 
-            if (retVal.AllFields.FirstOrDefault(x => x.DataType == ColumnTypes.ExternalIdentifier) == null)
+            if (retVal.AllFields.FirstOrDefault(x => x.DataType == ColumnTypes.ExternalId) == null)
             {
-                retVal.AllFields.Add(new ContactField(ColumnTypes.ExternalIdentifier, id.ToString()));
+                retVal.AllFields.Add(new ContactField(ColumnTypes.ExternalId, id.ToString()));
             }
 
             if (retVal.CreationTime == null)
@@ -2337,7 +2364,7 @@ namespace DORRENO.COBie.Revit
                                     break;
 
                                 default:
-                                    sheetType = CobieSheets.NotSet;
+                                    sheetType = CobieSheets.Unset;
 
                                     break;
                             }
@@ -2358,7 +2385,7 @@ namespace DORRENO.COBie.Revit
 
                                     break;
                                 case "ExtIdentifier":
-                                    columnType = ColumnTypes.ExternalIdentifier;
+                                    columnType = ColumnTypes.ExternalId;
 
                                     break;
                                 case "Consituents":
@@ -2366,13 +2393,13 @@ namespace DORRENO.COBie.Revit
 
                                     break;
                                 default:
-                                    columnType = ColumnTypes.Unknown;
+                                    columnType = ColumnTypes.Unset;
 
                                     break;
                             }
                         }
 
-                        if (columnType == ColumnTypes.Unknown && parName != null)
+                        if (columnType == ColumnTypes.Unset && parName != null)
                         {
                             switch (parName)
                             {
@@ -2382,18 +2409,18 @@ namespace DORRENO.COBie.Revit
                                     break;
                                 case "COBie.ExternalIdentifier":
                                 case "COBie.Type.ExternalIdentifier":
-                                    columnType = ColumnTypes.ExternalIdentifier;
+                                    columnType = ColumnTypes.ExternalId;
 
                                     break;
                             }
                         }
 
-                        if (columnType == ColumnTypes.ExternalIdentifier && sheetType != CobieSheets.All)
+                        if (columnType == ColumnTypes.ExternalId && sheetType != CobieSheets.All)
                         {
                             sheetType = CobieSheets.All;
                         }
 
-                        if (columnType == ColumnTypes.Unknown && sheetType != CobieSheets.None)
+                        if (columnType == ColumnTypes.Unset && sheetType != CobieSheets.None)
                         {
                             throw new InvalidOperationException("Column type was not properly created");
                         }
@@ -2410,7 +2437,7 @@ namespace DORRENO.COBie.Revit
                             switch (xaDataType?.Value)
                             {
                                 case "Yes/No":
-                                    dataType = DataTypes.Boolean;
+                                    dataType = DataTypes.YesNo;
 
                                     break;
                             }
@@ -2434,7 +2461,7 @@ namespace DORRENO.COBie.Revit
                 // Create the external identifier mappings when the map lacks them
                 if (map.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie.ExternalIdentifier") == null)
                 {
-                    ParameterMapping pm = new ParameterMapping("COBie.ExternalIdentifier", true, CobieSheets.All, ColumnTypes.ExternalIdentifier, DataTypes.Text);
+                    ParameterMapping pm = new ParameterMapping("COBie.ExternalIdentifier", true, CobieSheets.All, ColumnTypes.ExternalId, DataTypes.Text);
                     pm.Fields.Add(new ParameterMappingField { Text = pm.RootParameterName });
                     ParameterMapping baseMap = map.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie");
                     if (baseMap != null)
@@ -2450,7 +2477,7 @@ namespace DORRENO.COBie.Revit
 
                 if (map.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie.Type.ExternalIdentifier") == null)
                 {
-                    ParameterMapping pm = new ParameterMapping("COBie.Type.ExternalIdentifier", false, CobieSheets.All, ColumnTypes.ExternalIdentifier, DataTypes.Text);
+                    ParameterMapping pm = new ParameterMapping("COBie.Type.ExternalIdentifier", false, CobieSheets.All, ColumnTypes.ExternalId, DataTypes.Text);
                     pm.Fields.Add(new ParameterMappingField { Text = pm.RootParameterName });
                     ParameterMapping baseMap = map.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie");
                     if (baseMap != null)
@@ -2467,7 +2494,7 @@ namespace DORRENO.COBie.Revit
             catch (Exception e)
             {
                 SharedData.Log.AddLine("Exception in parameter map load:\r\n" + e, "PM", true);
-                AutodeskMessagebox.Show(CobieResources.Application_Title_Short, CobieResources.Warning_ParameterMapLoadFailedInMapTitle, CobieResources.Warning_ParameterMapLoadFailedInMap + e.Message,
+                AutodeskMessagebox.Show(CobieResources.Application_Title_Short, CobieResources.Warning_ParameterMapLoadFailedInMapTitle, string.Format(CobieResources.Warning_ParameterMapLoadFailedInMap, e.Message),
                     AutodeskMessagebox.AutodeskMessageboxImages.Warning, null, AutodeskMessagebox.AutodeskMessageboxResults.Cancel, AutodeskMessagebox.AutodeskMessageboxResults.Cancel);
             }
         }
@@ -2656,7 +2683,7 @@ namespace DORRENO.COBie.Revit
                                 switch (nn.Name)
                                 {
                                     case "Space":
-                                        NamingConfiguration ns = new NamingConfiguration(NamingTypes.Space);
+                                        NamingConfiguration ns = new NamingConfiguration(NamingTypes.Spaces);
                                         bool appendType = bool.Parse(nn.Attributes["AppendType"].Value);
                                         string nameSpaces = nn.InnerText;
                                         switch (nameSpaces)
@@ -2665,7 +2692,7 @@ namespace DORRENO.COBie.Revit
                                                 ns.Fields[0].FieldValue = NameFields.Number;
                                                 if (appendType)
                                                 {
-                                                    ns.Fields[1].FieldValue = NameFields.Category;
+                                                    ns.Fields[1].FieldValue = NameFields.RevitCategory;
                                                 }
 
                                                 break;
@@ -2674,7 +2701,7 @@ namespace DORRENO.COBie.Revit
                                                 ns.Fields[0].FieldValue = NameFields.Name;
                                                 if (appendType)
                                                 {
-                                                    ns.Fields[1].FieldValue = NameFields.Category;
+                                                    ns.Fields[1].FieldValue = NameFields.RevitCategory;
                                                 }
 
                                                 break;
@@ -2686,7 +2713,7 @@ namespace DORRENO.COBie.Revit
                                                 {
                                                     ns.Fields.Add(new NamingFieldData
                                                     {
-                                                        FieldValue = NameFields.Category
+                                                        FieldValue = NameFields.RevitCategory
                                                     });
                                                 }
 
@@ -2697,30 +2724,30 @@ namespace DORRENO.COBie.Revit
                                         break;
 
                                     case "Type":
-                                        NamingConfiguration ntt = new NamingConfiguration(NamingTypes.Type);
+                                        NamingConfiguration ntt = new NamingConfiguration(NamingTypes.Types);
                                         bool appendID = bool.Parse(nn.Attributes["AppendID"].Value);
                                         string szName = nn.InnerText;
                                         switch (szName)
                                         {
                                             case "Family_Type Mark":
-                                                ntt.Fields[0].FieldValue = NameFields.FamilyAndTypeName;
+                                                ntt.Fields[0].FieldValue = NameFields.Family;
                                                 ntt.Fields[1].FieldValue = NameFields.TypeMark;
                                                 if (appendID)
                                                 {
-                                                    ntt.Fields[2].FieldValue = NameFields.RevitID;
+                                                    ntt.Fields[2].FieldValue = NameFields.ElementId;
                                                 }
 
                                                 break;
 
                                             case "Family_Type_Type Mark":
-                                                ntt.Fields[0].FieldValue = NameFields.FamilyAndTypeName;
-                                                ntt.Fields[1].FieldValue = NameFields.TypeName;
+                                                ntt.Fields[0].FieldValue = NameFields.Family;
+                                                ntt.Fields[1].FieldValue = NameFields.Type;
                                                 ntt.Fields[2].FieldValue = NameFields.TypeMark;
                                                 if (appendID)
                                                 {
                                                     ntt.Fields.Add(new NamingFieldData
                                                     {
-                                                        FieldValue = NameFields.RevitID
+                                                        FieldValue = NameFields.ElementId
                                                     });
                                                 }
 
@@ -2731,7 +2758,7 @@ namespace DORRENO.COBie.Revit
                                         break;
 
                                     case "System":
-                                        NamingConfiguration nst = new NamingConfiguration(NamingTypes.System);
+                                        NamingConfiguration nst = new NamingConfiguration(NamingTypes.Systems);
                                         bool appendID2 = bool.Parse(nn.Attributes["AppendID"].Value);
                                         switch (nn.InnerText)
                                         {
@@ -2739,19 +2766,19 @@ namespace DORRENO.COBie.Revit
                                                 nst.Fields[0].FieldValue = NameFields.SystemName;
                                                 if (appendID2)
                                                 {
-                                                    nst.Fields[1].FieldValue = NameFields.RevitID;
+                                                    nst.Fields[1].FieldValue = NameFields.ElementId;
                                                 }
 
                                                 break;
 
                                             case "System Name_System Classification":
                                                 nst.Fields[0].FieldValue = NameFields.SystemName;
-                                                nst.Fields[1].FieldValue = NameFields.SystemClassificationName;
+                                                nst.Fields[1].FieldValue = NameFields.SystemClassification;
                                                 if (appendID2)
                                                 {
                                                     nst.Fields.Add(new NamingFieldData
                                                     {
-                                                        FieldValue = NameFields.RevitID
+                                                        FieldValue = NameFields.ElementId
                                                     });
                                                 }
 
@@ -2762,23 +2789,23 @@ namespace DORRENO.COBie.Revit
                                         break;
 
                                     case "Families":
-                                        NamingConfiguration nsp = new NamingConfiguration(NamingTypes.Component);
-                                        nsp.Fields[0].FieldValue = NameFields.Category;
+                                        NamingConfiguration nsp = new NamingConfiguration(NamingTypes.Components);
+                                        nsp.Fields[0].FieldValue = NameFields.RevitCategory;
                                         switch (nn.InnerText)
                                         {
                                             case "Mark":
-                                                nsp.Fields[1].FieldValue = NameFields.ElementMark;
+                                                nsp.Fields[1].FieldValue = NameFields.Mark;
                                                 break;
 
                                             case "ElementID":
-                                                nsp.Fields[1].FieldValue = NameFields.RevitID;
+                                                nsp.Fields[1].FieldValue = NameFields.ElementId;
                                                 break;
 
                                             case "Mark_ElementID":
-                                                nsp.Fields[1].FieldValue = NameFields.ElementMark;
+                                                nsp.Fields[1].FieldValue = NameFields.Mark;
                                                 nsp.Fields.Add(new NamingFieldData
                                                 {
-                                                    FieldValue = NameFields.RevitID
+                                                    FieldValue = NameFields.ElementId
                                                 });
                                                 break;
                                         }
@@ -2819,7 +2846,7 @@ namespace DORRENO.COBie.Revit
                                         settings.CategorySettings.Add(data);
                                     }
 
-                                    data.AsRoom = val == RoomOptionTypes.RoomAsRoom;
+                                    data.AsRoom = val == RoomOptionTypes.Room;
                                     continue;
                                 }
 
@@ -2831,7 +2858,7 @@ namespace DORRENO.COBie.Revit
                                     settings.CategorySettings.Add(dataA);
                                 }
 
-                                dataA.AsRoom = val == RoomOptionTypes.RoomAsRoom;
+                                dataA.AsRoom = val == RoomOptionTypes.Room;
                             }
 
                             break;
@@ -2957,19 +2984,19 @@ namespace DORRENO.COBie.Revit
             switch (value)
             {
                 case "Assembly Code (UniFormat)":
-                    return PriorityOptions.AssemblyCode;
+                    return PriorityOptions.AssemblyCode_Uniformat;
 
                 case "OmniClass":
-                    return PriorityOptions.OmniClassAlternate;
+                    return PriorityOptions.OmniClass;
 
                 case "n/a":
-                    return PriorityOptions.None;
+                    return PriorityOptions.NA;
 
                 case "Keynote":
                     return PriorityOptions.Keynote;
 
                 default:
-                    return PriorityOptions.None;
+                    return PriorityOptions.NA;
             }
         }
 

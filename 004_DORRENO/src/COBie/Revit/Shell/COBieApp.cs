@@ -8,9 +8,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Contacts;
-using DORRENO.COBie.Core.ErrorManager;
 using DORRENO.COBie.Core.Localization;
-using DORRENO.COBie.Core.Properties.PropertyMapping;
 
 namespace DORRENO.COBie.Revit.Shell
 {

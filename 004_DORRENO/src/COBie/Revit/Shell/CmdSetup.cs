@@ -9,8 +9,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Interop;
-
-using BIT.GraphicElements.AutodeskMessagebox;
+using BIT.GraphicElements;
+using static BIT.GraphicElements.AutodeskMessagebox;
 using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Settings;
@@ -438,7 +438,7 @@ namespace DORRENO.COBie.Revit.Shell
                     SetAreaUnits(info.LookupParameter(SharedRevit.ParamMap.GetSingleParamName("COBie.Facility.AreaUnits")), app.ActiveUIDocument.Document);
                     SetVolumeUnits(info.LookupParameter(SharedRevit.ParamMap.GetSingleParamName("COBie.Facility.VolumeUnits")), app.ActiveUIDocument.Document);
                     SetCurrencyUnits(info.LookupParameter(SharedRevit.ParamMap.GetSingleParamName("COBie.Facility.CurrencyUnit")), app.ActiveUIDocument.Document);
-                    info.LookupParameter(SharedRevit.ParamMap.GetSingleParamName("COBie.Facility.AreaMeasurement")).Set(SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementStandard == DORRENO.COBie.Core.Enums.MeasurementStandards.Xml  ?  SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementOverride : SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementStandard.GetDisplayValue());
+                    info.LookupParameter(SharedRevit.ParamMap.GetSingleParamName("COBie.Facility.AreaMeasurement")).Set(SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementStandard == DORRENO.COBie.Core.Enums.MeasurementStandards.Other  ?  SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementOverride : SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).MeasurementStandard.GetDisplayValue());
                 }
                 catch
                 {
@@ -456,19 +456,19 @@ namespace DORRENO.COBie.Revit.Shell
 
             switch (SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).Linear)
             {
-                case DORRENO.COBie.Core.Enums.LinearUnit.Project:
+                case DORRENO.COBie.Core.Enums.LinearUnit.Default:
                     unitType = doc.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
                     break;
-                case DORRENO.COBie.Core.Enums.LinearUnit.Feet:
+                case DORRENO.COBie.Core.Enums.LinearUnit.Foot:
                     unitType = UnitTypeId.Feet;
                     break;
-                case DORRENO.COBie.Core.Enums.LinearUnit.Inches:
+                case DORRENO.COBie.Core.Enums.LinearUnit.Inch:
                     unitType = UnitTypeId.Inches;
                     break;
-                case DORRENO.COBie.Core.Enums.LinearUnit.Meters:
+                case DORRENO.COBie.Core.Enums.LinearUnit.meter:
                     unitType = UnitTypeId.Meters;
                     break;
-                case DORRENO.COBie.Core.Enums.LinearUnit.Millimeters:
+                case DORRENO.COBie.Core.Enums.LinearUnit.mm:
                     unitType = UnitTypeId.Millimeters;
                     break;
             }
@@ -482,19 +482,19 @@ namespace DORRENO.COBie.Revit.Shell
 
             switch (SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).Area)
             {
-                case DORRENO.COBie.Core.Enums.AreaUnit.Project:
+                case DORRENO.COBie.Core.Enums.AreaUnit.Default:
                     unitType = doc.GetUnits().GetFormatOptions(SpecTypeId.Area).GetUnitTypeId();
                     break;
-                case DORRENO.COBie.Core.Enums.AreaUnit.SqFoot:
+                case DORRENO.COBie.Core.Enums.AreaUnit.SqFt:
                     unitType = UnitTypeId.SquareFeet;
                     break;
-                case DORRENO.COBie.Core.Enums.AreaUnit.SqKilometre:
+                case DORRENO.COBie.Core.Enums.AreaUnit.SqKM:
                     p.Set(CobieResources.Label_Unit_Area_SqKm);
                     return;
                 case DORRENO.COBie.Core.Enums.AreaUnit.SqMeter:
                     unitType = UnitTypeId.SquareMeters;
                     break;
-                case DORRENO.COBie.Core.Enums.AreaUnit.SqMile:
+                case DORRENO.COBie.Core.Enums.AreaUnit.SqMi:
                     p.Set(CobieResources.Label_Unit_Area_SqMile);
                     return;
             }
@@ -508,13 +508,13 @@ namespace DORRENO.COBie.Revit.Shell
 
             switch (SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).Volume)
             {
-                case DORRENO.COBie.Core.Enums.VolumeUnit.CuFoot:
+                case DORRENO.COBie.Core.Enums.VolumeUnit.CubicFeet:
                     unitType = UnitTypeId.CubicFeet;
                     break;
-                case DORRENO.COBie.Core.Enums.VolumeUnit.CuMeter:
+                case DORRENO.COBie.Core.Enums.VolumeUnit.CubicMeter:
                     unitType = UnitTypeId.CubicMeters;
                     break;
-                case DORRENO.COBie.Core.Enums.VolumeUnit.Project:
+                case DORRENO.COBie.Core.Enums.VolumeUnit.Default:
                     unitType = doc.GetUnits().GetFormatOptions(SpecTypeId.Volume).GetUnitTypeId();
                     break;
             }

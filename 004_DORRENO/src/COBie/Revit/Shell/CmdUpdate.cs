@@ -5,7 +5,7 @@ using Autodesk.Revit.UI;
 using BIT.GraphicElements;
 using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Contacts;
-using DORRENO.COBie.Core.Enums;
+using static DORRENO.COBie.Core.Enums;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Core.Modify;
 using System;
@@ -59,8 +59,8 @@ namespace DORRENO.COBie.Revit.Shell
             }
             #endregion
 
-            bool UseDecimalForTimeType = SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).IDType == IDStyle.GUID;
-            bool doNotExportSystems = SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).SystemCategoryOption != SystemCategoryOptions.NoPrimarySecondarySystems;
+            bool UseDecimalForTimeType = SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).IDType == IDStyle.Mapped;
+            bool doNotExportSystems = SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).SystemCategoryOption != SystemCategoryOptions.LeaveBlank;
             FieldsVM vm = new FieldsVM(SharedRevit.MyXS.GetContactVM(SharedRevit.ParamMap).Contacts, UseDecimalForTimeType, doNotExportSystems);
             vm.GetContactDialog += Vm_GetContactDialog;
             foreach (FieldData fd in vm.AllFields)
@@ -108,7 +108,7 @@ namespace DORRENO.COBie.Revit.Shell
                     {
                         #region Component
 
-                        case CobieSheets.Component:
+                        case CobieSheets.All:
                             switch (fd.FieldType)
                             {
                                 case ColumnTypes.CreatedBy:
@@ -131,7 +131,7 @@ namespace DORRENO.COBie.Revit.Shell
                                         SetElemParam(typeElem, fd, "COBie.Type.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref catErrors, ref paramErrors, vm.SetBlankToNa);
                                     }
                                     break;
-                                case ColumnTypes.ExtIdentifier:
+                                case ColumnTypes.ExternalId:
                                     foreach (var elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.ExternalIdentifier"))
                                     {
                                         SetElemParam(elem, fd, "COBie.ExternalIdentifier", !vm.UseElementID ? elem.UniqueId : elem.Id.IntegerValue.ToString(), ref catErrors, ref paramErrors, vm.SetBlankToNa);
@@ -149,7 +149,7 @@ namespace DORRENO.COBie.Revit.Shell
                         case CobieSheets.Facility:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     SetElemParam(_revDoc.ProjectInformation, fd, "COBie.Facility.Name",
                                         _revDoc.ProjectInformation.BuildingName, ref catErrors, ref paramErrors, vm.SetBlankToNa);
                                     break;
@@ -165,7 +165,7 @@ namespace DORRENO.COBie.Revit.Shell
                         case CobieSheets.Floor:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.Floor.Name"))
                                     {
                                         SetElemParam(elem, fd, "COBie.Floor.Name", elem.Name, ref catErrors, ref paramErrors, vm.SetBlankToNa);
@@ -185,7 +185,7 @@ namespace DORRENO.COBie.Revit.Shell
                         case CobieSheets.Space:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.Space.Name"))
                                     {
                                         SetElemParam(elem, fd, "COBie.Space.Name", SharedRevit.GetExportName(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap)), ref catErrors, ref paramErrors, vm.SetBlankToNa);
@@ -210,7 +210,7 @@ namespace DORRENO.COBie.Revit.Shell
                         case CobieSheets.Type:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, vm.COBieElementsOnly, vm.Ungroup, "COBie.Type.Name"))
                                     {
                                         SetElemParam(elem, fd, "COBie.Type.Name", SharedRevit.GetExportName(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap)), ref catErrors, ref paramErrors, vm.SetBlankToNa);
@@ -251,10 +251,10 @@ namespace DORRENO.COBie.Revit.Shell
                         #endregion
 
                         #region Zone
-                        case CobieSheets.Zone:
+                        case CobieSheets.Component:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.Component.Name"))
                                     {
                                         SetElemParam(elem, fd, "COBie.Component.Name", SharedRevit.GetExportName(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap)), ref catErrors, ref paramErrors, vm.SetBlankToNa);
@@ -293,14 +293,14 @@ namespace DORRENO.COBie.Revit.Shell
                         case CobieSheets.System:
                             switch (fd.FieldType)
                             {
-                                case ColumnTypes.ExtObject:
+                                case ColumnTypes.Name:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.System.Name"))
                                     {
                                         SetElemParam(elem, fd, "COBie.System.Name", SharedRevit.GetExportName(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap)), ref catErrors, ref paramErrors, vm.SetBlankToNa);
                                     }
                                     break;
                                 case ColumnTypes.Category:
-                                    if (SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).SystemCategoryOption != SystemCategoryOptions.NoPrimarySecondarySystems)
+                                    if (SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap).SystemCategoryOption != SystemCategoryOptions.LeaveBlank)
                                     {
                                         foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.System.Category"))
                                         {
@@ -377,7 +377,7 @@ namespace DORRENO.COBie.Revit.Shell
         {
             // Get element categories
             List<BuiltInCategory> cats;
-            if (fd.SheetType == CobieSheets.Component)
+            if (fd.SheetType == CobieSheets.All)
             {
                 if (objs == Heirarchy.Type)
                 {
@@ -453,7 +453,7 @@ namespace DORRENO.COBie.Revit.Shell
                 rtn = rtn.Where(x => x.GroupId.IntegerValue == ElementId.InvalidElementId.IntegerValue).ToList();
             }
 
-            if (string.IsNullOrEmpty(blankParamName) || fd.FieldSetting != FieldSettings.LeaveBlank)
+            if (string.IsNullOrEmpty(blankParamName) || fd.FieldSetting != FieldSettings.Blank)
             {
                 return rtn.Where(x => x != null);
             }
@@ -512,7 +512,7 @@ namespace DORRENO.COBie.Revit.Shell
             }
             else
             {
-                if (fd.FieldSetting == FieldSettings.LeaveBlank)
+                if (fd.FieldSetting == FieldSettings.Blank)
                 {
                     if ((param.StorageType == StorageType.Double && param.AsDouble() != 0) ||
                         (param.StorageType == StorageType.String && !string.IsNullOrEmpty(param.AsString())))
