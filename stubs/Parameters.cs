@@ -379,8 +379,17 @@ namespace Autodesk.Revit.DB
 
         public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, BuiltInParameterGroup.PG_DATA);
 
+        // Categories that do not allow bound parameters are left out of a re-inserted binding (COBie's setup re-inserts
+        // every category of its map and reports only a refused binding).
         public bool ReInsert(Definition key, Binding item, BuiltInParameterGroup parameterGroup)
         {
+            if (item is ElementBinding eb)
+            {
+                CategorySet allowed = new CategorySet();
+                eb.Categories.Where(x => x.AllowsBoundParameters).ToList().ForEach(x => allowed.Insert(x));
+                item = eb is TypeBinding ? (Binding)new TypeBinding(allowed) : new InstanceBinding(allowed);
+            }
+
             Check(key, item);
             Put(key, item);
             return true;

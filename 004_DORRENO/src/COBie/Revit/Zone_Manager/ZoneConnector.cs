@@ -79,7 +79,7 @@ namespace DORRENO.COBie.Revit.Zone_Manager
                 var grouping = new LevelGrouping(levelGrouping.Key,
                     levelGrouping.Key == ElementId.InvalidElementId.IntegerValue
                         ? CobieResources.DefaultText_Unplaced
-                        : _doc.GetElement(new ElementId(levelGrouping.Key)).Name, zones);
+                        : _doc.GetElement(new ElementId(levelGrouping.Key)).Name, zones, levelGrouping);
 
                 returnArr.Add(grouping);
             }
