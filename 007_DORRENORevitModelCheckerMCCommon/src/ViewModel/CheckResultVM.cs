@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Data;
-using DORRENO.Revit.ModelChecker.MCCommon.Report;
 using Binding = System.Windows.Data.Binding;
 
 namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel

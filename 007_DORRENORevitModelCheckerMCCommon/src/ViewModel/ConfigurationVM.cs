@@ -14,7 +14,6 @@ using System.Xml;
 using BIT.GraphicElements;
 using JetBrains.Annotations;
 using Lumberjack;
-using DORRENO.Revit.ModelChecker.AddIn;
 using DORRENO.Revit.ModelChecker.MCCommon.Localization;
 using DORRENO.Revit.ModelChecker.MCCommon.PrebuiltConfig;
 
