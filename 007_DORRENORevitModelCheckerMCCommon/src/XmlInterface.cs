@@ -57,7 +57,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
             if (reportNodes == null)
             {
                 reportNodes = xDoc.GetElementsByTagName ("Report")[0];
-                _ = result.FileResults.Add (CreateFileResult (reportNodes));
+                result.FileResults.Add (CreateFileResult (reportNodes));
             }
             else
             {
@@ -68,7 +68,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
 
                 foreach (XmlNode fileReport in reportNodes.ChildNodes)
                 {
-                    _ = result.FileResults.Add (CreateFileResult (fileReport));
+                    result.FileResults.Add (CreateFileResult (fileReport));
                 }
             }
 
@@ -99,7 +99,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                 var checks = CreateChecksFromPreviousVersionSection (n);
                 if (checks != null && checks.Count > 0)
                 {
-                    checks.ForEach (x => _ = sect.Checks.Add (x));
+                    checks.ForEach (x => sect.Checks.Add (x));
                 }
             }
             else
@@ -109,10 +109,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                     switch (c.Name)
                     {
                         case "Section":
-                            _ = sect.SubSections.Add (CreateSection (c, h));
+                            sect.SubSections.Add (CreateSection (c, h));
                             break;
                         case "Check":
-                            _ = sect.Checks.Add (CreateCheck (c));
+                            sect.Checks.Add (CreateCheck (c));
                             break;
                     }
                 }
@@ -178,7 +178,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                     ShowValues = bool.Parse (n.Attributes["ShowValues"].Value),
                     CheckWasRun = bool.Parse (n.Attributes["WasRun"].Value),
                     ResultCustomValue = n.Attributes["ResultCustomValue"].Value,
-                    NonCountedItemsListMode = (CheckResultVM.ListMode)(n.Attributes["ListOrder"]?.Value is string s && Enum.IsDefined (typeof (CheckResultVM.ListMode), s) ? Enum.Parse (typeof (CheckResultVM.ListMode), s) : CheckResultVM.ListMode.Ascending)
+                    NonCountedItemsListMode = (CheckResultVM.ListMode)(n.Attributes["ListOrder"]?.Value is string s && Enum.IsDefined (typeof (CheckResultVM.ListMode), s) ? Enum.Parse (typeof (CheckResultVM.ListMode), s) : CheckResultVM.ListMode.Name)
                 }
             };
             foreach (XmlNode e in n.ChildNodes)
@@ -301,7 +301,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                 {
                     Name = MCResources.DefaultText_UpgradedCheckName,
                     Description = MCResources.DefaultText_UpgradedCheckDescription,
-                    ResultCondition = (message.Value.Count > 0) ? CheckVM.ResultConditions.CountAndList : CheckVM.ResultConditions.Count,
+                    ResultCondition = (message.Value.Count > 0) ? CheckVM.ResultConditions.CountAndList : CheckVM.ResultConditions.CountOnly,
                     CheckType = CheckVM.CheckTypes.Custom,
                     FailureMessage = message.Key,
                     CheckResult =

@@ -14,7 +14,8 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
     public class CheckResultVM : NotifyBase
     {
         private string _errorMessage;
-        private readonly CollectionViewSource _itemsSource;
+        private CollectionViewSource _itemsSource;
+        private bool _hasItemsView;
         private bool _showCountColumn;
         private ListSortDirection _valueSort = ListSortDirection.Descending;
         private ListSortDirection _countSort = ListSortDirection.Descending;
@@ -26,8 +27,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
         public CheckResultVM(CheckVM check)
         {
             ListItems = new ObservableCollection<ElementData>();
-            _itemsSource = new CollectionViewSource {Source = ListItems};
-            UpdateSortDescriptions();
             HostCheck = check;
             CheckWasRun = false;
         }
@@ -184,7 +183,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
             }
         }
 
-        public ICollectionView ListItemsView => _itemsSource.View;
+        public ICollectionView ListItemsView => (_hasItemsView ? _itemsSource : CreateItemsSource()).View;
 
         public string FailureMessage => HostCheck.FailureMessage;
         public string TotalDisplay => ListItems.Sum(x => x.ItemsCount).ToString("#,##0.##");
@@ -219,7 +218,21 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
 
         public bool CheckWasRun { get; set; }
 
+        // the sorted view is made when a window or report first lists the items
+        private CollectionViewSource CreateItemsSource()
+        {
+            _itemsSource = new CollectionViewSource {Source = ListItems};
+            _hasItemsView = true;
+            UpdateSortDescriptions();
+            return _itemsSource;
+        }
+
         private void UpdateSortDescriptions()
+        {
+            if (_hasItemsView) SortItemsSource();
+        }
+
+        private void SortItemsSource()
         {
             _itemsSource.SortDescriptions.Clear();
             if (ShowCountColumn)

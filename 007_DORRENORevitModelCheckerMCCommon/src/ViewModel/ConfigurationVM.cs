@@ -134,8 +134,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel {
 
 
         private void CommonInitialization() {
-            _headingView        = new CollectionViewSource { Source = _headings };
-            _headingView.Filter += (source, args) => args.Accepted  = args.Item is HeadingVM heading && heading.HeaderValue != "<--Unused-->";
             _ = GetUnusedSection();
             _headings.CollectionChanged += _headings_CollectionChanged;
             CleanAll();
@@ -263,7 +261,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel {
         /// </summary>
         public ObservableCollection<HeadingVM> Headings { get => _headings; }
 
-        public ICollectionView HeadingsView { get => _headingView.View; }
+        public ICollectionView HeadingsView { get {
+            // the view is made when a window first shows it
+            if (_headingView == null) {
+            _headingView        = new CollectionViewSource { Source = _headings };
+            _headingView.Filter += (source, args) => args.Accepted  = args.Item is HeadingVM heading && heading.HeaderValue != "<--Unused-->";
+            }
+            return _headingView.View; } }
 
         /// <summary>
         /// Specifies wheter or not the XML has been successfully read
@@ -552,8 +556,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel {
                                     flt.Value = boolVal.ToString();
                                 }
                             } else {
-                                Validator v = new Validator{MyFilter = flt};
-                                if(v.Validate(value, System.Globalization.CultureInfo.InvariantCulture).IsValid) {
+                                if(IsValidFilterValue(flt, value)) {
                                     flt.Value = value;
                                 }
                             }
@@ -564,6 +567,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel {
                     item.IsChecked = item.IsCheckedDefault;
                 }
             }
+        }
+
+        // the (WPF) validation rule is only loaded when a typed value is read
+        private static bool IsValidFilterValue(FilterVM flt, string value) {
+            Validator v = new Validator{MyFilter = flt};
+            return v.Validate(value, System.Globalization.CultureInfo.InvariantCulture).IsValid;
         }
 
         public void NotifySelectionChanged() => OnPropertyChanged(nameof(SelectedObject));

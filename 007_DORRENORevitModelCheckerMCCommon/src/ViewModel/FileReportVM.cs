@@ -332,7 +332,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
 
 		private void CloneStructure()
 		{
-			foreach (var heading in _config.HeadingsView)
+			foreach (var heading in _config.Headings.Where(x => x.HeaderValue != "<--Unused-->"))
 			{
 				Headings.Add(heading.Clone(_config));
 			}

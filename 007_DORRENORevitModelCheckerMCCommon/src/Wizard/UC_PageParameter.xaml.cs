@@ -68,7 +68,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                 return;
             }
             else if (paramPage.EnableUnits &&
-                paramPage.UnitClass != Parameters.UnitSchema.Class.None &&
+                paramPage.UnitClass != UnitConverter.UnitClasses.None &&
                 !isNumeric)
             {
                 var msg = MCResources.Validation_NonNumericWithUnit;

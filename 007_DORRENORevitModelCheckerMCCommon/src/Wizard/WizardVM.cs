@@ -1284,7 +1284,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         PageId = "DONE",
                         Description = this._buildingCheck.Description,
                         FailText = this._buildingCheck.FailureMessage,
-                        Name = (this._buildingCheck.CheckType == CheckVM.CheckTypes.UserDefined) ? this._buildingCheck.Name : PrebuiltCheckVM.GetTitle(this._buildingCheck.CheckType),
+                        Name = (this._buildingCheck.CheckType == CheckVM.CheckTypes.Custom) ? this._buildingCheck.Name : PrebuiltCheckVM.GetTitle(this._buildingCheck.CheckType),
                         ShowFailureText = this._buildingCheck.ResultCondition == CheckVM.ResultConditions.FailMatchingElements || this._buildingCheck.ResultCondition == CheckVM.ResultConditions.FailNoElements
                     };
                     break;
@@ -1306,12 +1306,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                     #region ELEMENT
                     bool first = this._buildingCheck.Filters.Count > 0;
                     List<FilterVM> filters = new List<FilterVM>();
-                    foreach (ListItemVM opt in (((PageListSelect)pg).ListItems.Where(x => x.IsChecked)))
+                    foreach (ListItemVM listOpt in (((PageListSelect)pg).ListItems.Where(x => x.IsChecked)))
                     {
                         FilterVM filter = new FilterVM(this._buildingCheck, "");
                         filter.Category = FilterVM.Categories.Category;
                         filter.Condition = FilterVM.Conditions.Included;
-                        filter.Property = opt.Id.ToString();
+                        filter.Property = listOpt.Id.ToString();
                         filter.Value = MCResources.Label_True;
                         if (first)
                         {
@@ -1331,7 +1331,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = pgParamter.ParameterName,
                         Condition = (FilterVM.Conditions)pgParamter.SelectedItem.Id,
                         Value = pgParamter.SelectedItem.RequiresAdditionalData ? pgParamter.ParameterValue : MCResources.Label_True,
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not,
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude,
                         UnitClass = pgParamter.UnitClass,
                         Unit = pgParamter.Unit
                     };
@@ -1346,7 +1346,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = MCResources.Label_Value,
                         Condition = pgYesNoSelect.IsYes ? FilterVM.Conditions.Equal : FilterVM.Conditions.NotEqual,
                         Value = pgYesNoSelect.SelectedItem.Id.ToString(),
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterStructuralElement };
                 #endregion //E240
@@ -1358,7 +1358,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = MCResources.Label_ClassName,
                         Condition = FilterVM.Conditions.Equal,
                         Value = ((PageTextEntry)pg).Text,
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterClassName };
                 #endregion //E250
@@ -1369,7 +1369,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Category = FilterVM.Categories.View,
                         Property = MCResources.Label_Defined,
                         Value = ((bool)((PageQuestions)pg).SelectedOption.AnswerArgs) ? MCResources.Label_True : MCResources.Label_False,
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterInView };
                 #endregion //E300
@@ -1382,7 +1382,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = ((PageTextAndOptions)pg).Text,
                         Condition = FilterVM.Conditions.Equal,
                         Value = status.ToString(),
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterPhaseStatus  };
                 #endregion //E320
@@ -1395,7 +1395,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = MCResources.Label_Elevation,
                         Condition = (FilterVM.Conditions)pgLevel.Comparers.First(x => x.IsChecked).Id,
                         Value = pgLevel.LevelHeight.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterWorkset };
                 #endregion //E330
@@ -1408,7 +1408,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = MCResources.Label_Defined,
                         Condition = FilterVM.Conditions.Equal,
                         Value = (bool)pgHost.SelectedOption.AnswerArgs ? MCResources.Label_True : MCResources.Label_False,
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude
                     };
                     return new List<FilterVM>() { filterHost };
                 #endregion //E340
@@ -1421,7 +1421,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                         Property = pgHostParam.ParameterName,
                         Condition = (FilterVM.Conditions)pgHostParam.SelectedItem.Id,
                         Value = pgHostParam.SelectedItem.RequiresAdditionalData ? pgHostParam.ParameterValue : MCResources.Label_True,
-                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not,
+                        Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude,
                         Unit = pgHostParam.Unit,
                         UnitClass = pgHostParam.UnitClass
                     };
@@ -1434,7 +1434,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                     filterHostPlaced.Category = ((rko == RoomSpaceOptions.Room) ? FilterVM.Categories.RoomPlaced : FilterVM.Categories.SpacePlaced);
                     filterHostPlaced.Property = MCResources.Label_Defined;
                     filterHostPlaced.Value = (bool)((PageQuestions)pg).SelectedOption.AnswerArgs ? MCResources.Label_True : MCResources.Label_False;
-                    filterHostPlaced.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not;
+                    filterHostPlaced.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude;
                     return new List<FilterVM>() { filterHostPlaced };
                 #endregion //E400
                 case "NAME":
@@ -1480,7 +1480,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                     }
                     filterName.Condition = (FilterVM.Conditions)pgName.Comparers.First(x => x.IsChecked).Id;
                     filterName.Value = pgName.Text;
-                    filterName.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not;
+                    filterName.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude;
                     return new List<FilterVM>() { filterName };
                 #endregion //NAME
                 case "M240":
@@ -1535,7 +1535,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
                             this._buildingCheck.Description = MCResources.Wizard_Checks_Groups_Description;
                             break;
                     }
-                    filter1.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Not;
+                    filter1.Operator = _includeMode ? FilterVM.Operators.And : FilterVM.Operators.Exclude;
 
                     if (!isNegative)
                         return new List<FilterVM>() { filter1 };
