@@ -218,9 +218,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel {
                 _imagePath = value;
                 OnPropertyChanged();
                 Dirty      = true;
-                MainImage  = LoadImage(_imagePath);
+                UpdateMainImage();
             }
         }
+
+        // apart from the setter, so that the (WPF) image types only load when there is an image
+        private void UpdateMainImage() => MainImage = LoadImage(_imagePath);
         
         public ImageSource MainImage {
             get => _image;
