@@ -117,13 +117,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
         {
             switch (ck.CheckType)
             {
-                case CheckVM.CheckTypes.Elements:
+                case CheckVM.CheckTypes.Custom:
                     var aggElements = GetElements(ck, revitDoc);  //gets all elements to check (based on filter settings)
 
                     switch (ck.ResultCondition)
                     {
-                        case CheckVM.ResultConditions.CountNone:
-                        case CheckVM.ResultConditions.CountSome:
+                        case CheckVM.ResultConditions.FailMatchingElements:
+                        case CheckVM.ResultConditions.CountOnly:
                             foreach (var aggElement in aggElements)
                             {
                                 var editor = new ElementData
@@ -135,11 +135,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                 ck.CheckResult.ListItems.Add(editor);
                             }
                             break;
-                        case CheckVM.ResultConditions.NoneFound:
+                        case CheckVM.ResultConditions.FailNoElements:
                             if (aggElements.Count == 0)
                                 ck.CheckResult.ListItems.Add(new ElementData());
                             break;
-                        case CheckVM.ResultConditions.SummaryGenericType:
+                        case CheckVM.ResultConditions.CountAndList:
                             foreach (var aggElement in aggElements)
                             {
                                 var allowShow = true;
@@ -196,7 +196,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     }
 
                     return;
-                case CheckVM.CheckTypes.AreaSchemes:
+                case CheckVM.CheckTypes.AreaSpaceSchemes:
                     Overall.Settings.AreaSchemes(ck, revitDoc);
                     return;
                 case CheckVM.CheckTypes.DesignOptions:
@@ -214,22 +214,22 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 case CheckVM.CheckTypes.ProjectInformation:
                     Overall.Settings.ProjectInformation(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.RasterLinks:
+                case CheckVM.CheckTypes.RasterImages:
                     Overall.Links.RasterImages(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.Purge:
+                case CheckVM.CheckTypes.UnusedElements:
                     Overall.General.Purge(ck, revitDoc);
                     return;
                 case CheckVM.CheckTypes.ViewsNotOnSheets:
                     Overall.Views.ViewsNotOnSheets(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.ViewsHiddenElements:
+                case CheckVM.CheckTypes.ViewsWithHiddenElements:
                     Overall.Views.ViewsHiddenElements(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.AreaComputation:
+                case CheckVM.CheckTypes.VolumeComputations:
                     Overall.Settings.AreaComputation(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.Warnings:
+                case CheckVM.CheckTypes.WarningCount:
                     Overall.General.Warnings(ck, revitDoc);
                     return;
                 case CheckVM.CheckTypes.Worksets:
@@ -247,13 +247,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 case CheckVM.CheckTypes.PinnedLinks:
                     Overall.Links.PinnedLinks(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.LinkInstanceType:
+                case CheckVM.CheckTypes.LinkMethod:
                     Overall.Links.LinkMethod(ck, revitDoc);
                     return;
                 case CheckVM.CheckTypes.BrowserOrganization:
                     Overall.Settings.BrowserOrganization(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.PhaseData:
+                case CheckVM.CheckTypes.PhaseElements:
                     Overall.General.PhaseElements(ck, revitDoc);
                     return;
                 case CheckVM.CheckTypes.Keynotes:
@@ -271,10 +271,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 case CheckVM.CheckTypes.ProjectCoordinates:
                     Overall.Settings.ProjectCoordinates(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.ImportInstances:
+                case CheckVM.CheckTypes.ImportedSkp:
                     Overall.Links.ImportedSkp(ck, revitDoc);
                     return;
-                case CheckVM.CheckTypes.FamilySizeReport:
+                case CheckVM.CheckTypes.TenLargestFamilies:
                     Overall.General.TenLargestFamilies(ck, revitDoc);
                     return;
                 default:
@@ -288,12 +288,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
             switch (cat)
             {
                 //Elements
-                case FilterVM.Categories.Elements:
+                case FilterVM.Categories.Category:
                     if (flt.Property == MCResources.Label_Name)
                     {
                         switch (flt.Condition)
                         {
-                            case FilterVM.Conditions.Equals:
+                            case FilterVM.Conditions.Equal:
                                 var findCat = flt.CaseInsensitive
                                     ? revDoc.Settings.Categories.Cast<Category>().FirstOrDefault(x => x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase))
                                     : revDoc.Settings.Categories.get_Item(flt.Value);
@@ -303,7 +303,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                     break;
                                 }
                                 return new ElementCategoryFilter(findCat.Id);
-                            case FilterVM.Conditions.NotEquals:
+                            case FilterVM.Conditions.NotEqual:
                                 var exceptCats = revDoc.Settings.Categories.Cast<Category>().Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).Select(x => x.Id).ToList();
                                 if (exceptCats.Count <= 0)
                                     break;
@@ -313,7 +313,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                 if (containCats.Count <= 0)
                                     break;
                                 return new ElementMulticategoryFilter(containCats);
-                            case FilterVM.Conditions.NotContain:
+                            case FilterVM.Conditions.DoesNotContain:
                                 var exceptContains = revDoc.Settings.Categories.Cast<Category>().Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).Select(x => x.Id).ToList();
                                 if (exceptContains.Count <= 0)
                                     break;
@@ -323,13 +323,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     break;
 
                 //Design Options
-                case FilterVM.Categories.DesignOptions:
+                case FilterVM.Categories.DesignOption:
                     var allDesignOptions = new FilteredElementCollector(revDoc).OfClass(typeof(DesignOption)).Cast<DesignOption>().ToList();
 
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.Equal:
+                        case FilterVM.Conditions.NotEqual:
                             var designOption = allDesignOptions.Where(x =>
                             {
                                 var doValue = x.Name.Replace(MCResources.Label_DesignOptionPrimaryTag, string.Empty).Trim();
@@ -344,9 +344,9 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             }
 
                             if (designOption.Count == 1)
-                                return new ElementDesignOptionFilter(designOption[0].Id, flt.Condition == FilterVM.Conditions.NotEquals);
+                                return new ElementDesignOptionFilter(designOption[0].Id, flt.Condition == FilterVM.Conditions.NotEqual);
 
-                            return new LogicalAndFilter(designOption.Select(x => new ElementDesignOptionFilter(x.Id, flt.Condition == FilterVM.Conditions.NotEquals)).Cast<ElementFilter>().ToList());
+                            return new LogicalAndFilter(designOption.Select(x => new ElementDesignOptionFilter(x.Id, flt.Condition == FilterVM.Conditions.NotEqual)).Cast<ElementFilter>().ToList());
 
                         case FilterVM.Conditions.Contains:
                             var containOption = allDesignOptions.Where(x =>
@@ -359,7 +359,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             if (containOption.Count <= 0)
                                 break;
                             return new LogicalOrFilter(containOption);
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             var notContain = allDesignOptions.Where(x =>
                             {
                                 var doValue = x.Name.Replace(MCResources.Label_DesignOptionPrimaryTag, string.Empty).Trim();
@@ -370,7 +370,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             if (notContain.Count <= 0)
                                 break;
                             return new LogicalOrFilter(notContain);
-                        case FilterVM.Conditions.Exists:
+                        case FilterVM.Conditions.Defined:
                             var anyDo = new List<ElementFilter>();
                             foreach (var dOption in allDesignOptions)
                             {
@@ -379,17 +379,17 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             if (anyDo.Count <= 0)
                                 break;
                             return new LogicalOrFilter(anyDo);
-                        case FilterVM.Conditions.NotExists:
+                        case FilterVM.Conditions.Undefined:
                             var idParam1 = (BuiltInParameter)(-1013201);
                             var pvp1 = new ParameterValueProvider(new ElementId(idParam1));
                             FilterNumericRuleEvaluator fnre1 = new FilterNumericEquals();
                             return new ElementParameterFilter(new FilterElementIdRule(pvp1, fnre1, ElementId.InvalidElementId));
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var regex1 = new Regex(flt.Value);
                             var startDo = new List<ElementFilter>();
                             foreach (var dOption in allDesignOptions.Where(x =>
-                                flt.Condition == FilterVM.Conditions.BeginsWith
+                                flt.Condition == FilterVM.Conditions.MatchesRegex
                                     ? regex1.IsMatch(x.Name.Replace(MCResources.Label_DesignOptionPrimaryTag, string.Empty).Trim())
                                     : !regex1.IsMatch(x.Name.Replace(MCResources.Label_DesignOptionPrimaryTag, string.Empty).Trim())))
                             {
@@ -403,7 +403,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     break;
 
                 //General
-                case FilterVM.Categories.General:
+                case FilterVM.Categories.Family:
                     if (flt.Property == MCResources.Label_InPlace)  // Already handled outside of query filtering
                         return null;
 
@@ -411,22 +411,22 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     List<Family> foundFams = null;
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
+                        case FilterVM.Conditions.Equal:
                             foundFams = allFamilies.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).Cast<Family>().ToList();
                             break;
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.NotEqual:
                             foundFams = allFamilies.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).Cast<Family>().ToList();
                             break;
                         case FilterVM.Conditions.Contains:
                             foundFams = allFamilies.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).Cast<Family>().ToList();
                             break;
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             foundFams = allFamilies.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).Cast<Family>().ToList();
                             break;
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var regex1 = new Regex(flt.Value);
-                            foundFams = allFamilies.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).Cast<Family>().ToList();
+                            foundFams = allFamilies.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).Cast<Family>().ToList();
                             break;
                     }
                     if (foundFams != null && foundFams.Count > 0)
@@ -451,41 +451,41 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         }
                     }
                     break;
-                case FilterVM.Categories.TypeTypes:
+                case FilterVM.Categories.TypeOrInstance:
                     var isType = !(flt.Value.ToLower() == MCResources.Label_True.ToLower() | flt.Value == "1");
                     if (isType)
                         return new ElementIsElementTypeFilter(true);
                     return new ElementIsElementTypeFilter();
 
                 //Levels
-                case FilterVM.Categories.Levels:
+                case FilterVM.Categories.Level:
                     var allLevels = new FilteredElementCollector(revDoc).OfClass(typeof(Level)).Cast<Level>().ToList();
                     List<Level> foundLevels = null;
                     if (flt.Property == MCResources.Label_Name)
                     {
                         switch (flt.Condition)
                         {
-                            case FilterVM.Conditions.Equals:
+                            case FilterVM.Conditions.Equal:
                                 foundLevels = allLevels.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).ToList();
                                 break;
-                            case FilterVM.Conditions.NotEquals:
+                            case FilterVM.Conditions.NotEqual:
                                 foundLevels = allLevels.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).ToList();
                                 break;
                             case FilterVM.Conditions.Contains:
                                 foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value) >= 0 : x.Name.Contains(flt.Value)).ToList();
                                 break;
-                            case FilterVM.Conditions.NotContain:
+                            case FilterVM.Conditions.DoesNotContain:
                                 foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value) < 0 : !x.Name.Contains(flt.Value)).ToList();
                                 break;
-                            case FilterVM.Conditions.BeginsWith:
-                            case FilterVM.Conditions.NotBeginWith:
+                            case FilterVM.Conditions.MatchesRegex:
+                            case FilterVM.Conditions.DoesNotMatchRegex:
                                 var regex1 = new Regex(flt.Value);
-                                foundLevels = allLevels.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
+                                foundLevels = allLevels.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
                                 break;
-                            case FilterVM.Conditions.Exists:
+                            case FilterVM.Conditions.Defined:
                                 foundLevels = allLevels;
                                 break;
-                            case FilterVM.Conditions.NotExists:
+                            case FilterVM.Conditions.Undefined:
                                 var idParam10 = (BuiltInParameter)(-1001952);
                                 var pvp1 = new ParameterValueProvider(new ElementId(idParam10));
                                 FilterNumericRuleEvaluator fnre1 = new FilterNumericEquals();
@@ -496,10 +496,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     {
                         switch (flt.Condition)
                         {
-                            case FilterVM.Conditions.Equals:
+                            case FilterVM.Conditions.Equal:
                                 foundLevels = allLevels.Where(x => Math.Round(x.Elevation, 3) == double.Parse(flt.Value, CultureInfo.InvariantCulture)).ToList();
                                 break;
-                            case FilterVM.Conditions.NotEquals:
+                            case FilterVM.Conditions.NotEqual:
                                 foundLevels = allLevels.Where(x => Math.Round(x.Elevation, 3) != double.Parse(flt.Value, CultureInfo.InvariantCulture)).ToList();
                                 break;
                             case FilterVM.Conditions.GreaterThan:
@@ -508,10 +508,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             case FilterVM.Conditions.LessThan:
                                 foundLevels = allLevels.Where(x => Math.Round(x.Elevation, 3) < double.Parse(flt.Value, CultureInfo.InvariantCulture)).ToList();
                                 break;
-                            case FilterVM.Conditions.GreaterThanOrEquals:
+                            case FilterVM.Conditions.GreaterOrEqual:
                                 foundLevels = allLevels.Where(x => Math.Round(x.Elevation, 3) >= double.Parse(flt.Value, CultureInfo.InvariantCulture)).ToList();
                                 break;
-                            case FilterVM.Conditions.LessThanOrEquals:
+                            case FilterVM.Conditions.LessOrEqual:
                                 foundLevels = allLevels.Where(x => Math.Round(x.Elevation, 3) <= double.Parse(flt.Value, CultureInfo.InvariantCulture)).ToList();
                                 break;
                         }
@@ -524,7 +524,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             SharedData.GetCategoryDisplay(flt.Category),
                             flt.Property,
                             SharedData.GetConditionDisplay(flt.Condition),
-                            flt.Property == MCResources.Label_Elevation ? UnitConverter.GetFormattedValue(double.Parse(flt.Value, CultureInfo.InvariantCulture), SharedData.UseMetric ? UnitConverter.UnitTypes.MetricInternal : UnitConverter.UnitTypes.ImperialInternal) : flt.Value
+                            flt.Property == MCResources.Label_Elevation ? UnitConverter.GetFormattedValue(double.Parse(flt.Value, CultureInfo.InvariantCulture), SharedData.UseMetric ? UnitConverter.UnitTypes.Metric : UnitConverter.UnitTypes.Imperial) : flt.Value
                         });
                         var edt = new ElementData
                         {
@@ -558,42 +558,42 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     }
                     break;
 
-                case FilterVM.Categories.Phases:
-                case FilterVM.Categories.PhaseFilters:
+                case FilterVM.Categories.PhaseCreated:
+                case FilterVM.Categories.PhaseDemolished:
 
                     var allPhases = new FilteredElementCollector(revDoc).OfClass(typeof(Phase)).Cast<Phase>().ToList();
                     List<Phase> foundPhases = null;
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
+                        case FilterVM.Conditions.Equal:
                             foundPhases = allPhases.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).ToList();
                             break;
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.NotEqual:
                             foundPhases = allPhases.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).ToList();
                             break;
                         case FilterVM.Conditions.Contains:
                             foundPhases = allPhases.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             foundPhases = allPhases.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.Exists:
+                        case FilterVM.Conditions.Defined:
                             foundPhases = allPhases;
                             break;
-                        case FilterVM.Conditions.NotExists:
+                        case FilterVM.Conditions.Undefined:
                             var idParam20 = (BuiltInParameter)(-1012101);
                             var pvp2 = new ParameterValueProvider(new ElementId(idParam20));
                             FilterNumericRuleEvaluator fnre2 = new FilterNumericEquals();
                             return new ElementParameterFilter(new FilterElementIdRule(pvp2, fnre2, ElementId.InvalidElementId));
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var regex1 = new Regex(flt.Value);
-                            foundPhases = allPhases.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
+                            foundPhases = allPhases.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
                             break;
                     }
                     if (foundPhases == null || foundPhases.Count == 0)
                     {
-                        if (flt.Condition != FilterVM.Conditions.Equals && flt.Condition != FilterVM.Conditions.NotEquals)
+                        if (flt.Condition != FilterVM.Conditions.Equal && flt.Condition != FilterVM.Conditions.NotEqual)
                             break;
                         flt.Check.CheckResult.ErrorMessage = string.Format(MCResources.Warning_PhaseNotFound, flt.DisplayText);
                         break;
@@ -604,10 +604,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     {
                         switch (flt.Category)
                         {
-                            case FilterVM.Categories.Phases:
+                            case FilterVM.Categories.PhaseCreated:
                                 phaseFilters.Add(new ElementPhaseStatusFilter(phase.Id, ElementOnPhaseStatus.New));
                                 break;
-                            case FilterVM.Categories.PhaseFilters:
+                            case FilterVM.Categories.PhaseDemolished:
                                 phaseFilters.Add(new ElementPhaseStatusFilter(phase.Id, ElementOnPhaseStatus.Demolished));
                                 break;
                         }
@@ -624,7 +624,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     }
                     break;
                 //Phase statuses
-                case FilterVM.Categories.PhaseStatuses:
+                case FilterVM.Categories.PhaseStatus:
                     var allPhaseStatuses = new FilteredElementCollector(revDoc).OfClass(typeof(Phase)).Cast<Phase>().FirstOrDefault(x => x.Name == flt.Property);
                     if (allPhaseStatuses == null)
                     {
@@ -648,9 +648,9 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         var sType = (StructuralType)Enum.Parse(typeof(StructuralType), flt.Value);
                         switch (flt.Condition)
                         {
-                            case FilterVM.Conditions.Equals:
+                            case FilterVM.Conditions.Equal:
                                 return new ElementStructuralTypeFilter(sType);
-                            case FilterVM.Conditions.NotEquals:
+                            case FilterVM.Conditions.NotEqual:
                                 return new ElementStructuralTypeFilter(sType, true);
                         }
                     }
@@ -661,7 +661,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     }
                     break;
                 //Class Name
-                case FilterVM.Categories.ClassName:
+                case FilterVM.Categories.APIType:
                     try
                     {
                         var classType = typeof(Element).Assembly.GetType(flt.Value);
@@ -679,40 +679,40 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     break;
 
                 //Views
-                case FilterVM.Categories.Views:
+                case FilterVM.Categories.View:
                     if (flt.Property == MCResources.Label_Defined)
-                        return new ElementOwnerViewFilter(ElementId.InvalidElementId, flt.Condition == FilterVM.Conditions.Equals && string.Equals(flt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase) || flt.Condition == FilterVM.Conditions.NotEquals && string.Equals(flt.Value, MCResources.Label_False, StringComparison.CurrentCultureIgnoreCase));
+                        return new ElementOwnerViewFilter(ElementId.InvalidElementId, flt.Condition == FilterVM.Conditions.Equal && string.Equals(flt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase) || flt.Condition == FilterVM.Conditions.NotEqual && string.Equals(flt.Value, MCResources.Label_False, StringComparison.CurrentCultureIgnoreCase));
 
                     var allViews = new FilteredElementCollector(revDoc).OfClass(typeof(View)).Cast<View>().ToList();
                     List<View> foundViews = null;
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
+                        case FilterVM.Conditions.Equal:
                             foundViews = allViews.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).ToList();
                             break;
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.NotEqual:
                             foundViews = allViews.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).ToList();
                             break;
                         case FilterVM.Conditions.Contains:
                             foundViews = allViews.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             foundViews = allViews.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.Exists:
+                        case FilterVM.Conditions.Defined:
                             return new ElementOwnerViewFilter(ElementId.InvalidElementId, true);
-                        case FilterVM.Conditions.NotExists:
+                        case FilterVM.Conditions.Undefined:
                             return new ElementOwnerViewFilter(ElementId.InvalidElementId);
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var regex1 = new Regex(flt.Value);
-                            foundViews = allViews.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
+                            foundViews = allViews.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
                             break;
                     }
 
                     if (foundViews == null || foundViews.Count == 0)
                     {
-                        if (flt.Condition != FilterVM.Conditions.NotEquals && flt.Condition != FilterVM.Conditions.Equals)
+                        if (flt.Condition != FilterVM.Conditions.NotEqual && flt.Condition != FilterVM.Conditions.Equal)
                             break;
                         flt.Check.CheckResult.ErrorMessage = string.Format(MCResources.Warning_ViewNotFound, flt.DisplayText);
                         break;
@@ -736,33 +736,33 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     break;
 
                 //Worksets
-                case FilterVM.Categories.WorksetName:
+                case FilterVM.Categories.Workset:
                     var worksets = new FilteredWorksetCollector(revDoc).ToList();
                     List<Workset> targetWorksets = null;
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
+                        case FilterVM.Conditions.Equal:
                             targetWorksets = worksets.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).ToList();
                             break;
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.NotEqual:
                             targetWorksets = worksets.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).ToList();
                             break;
                         case FilterVM.Conditions.Contains:
                             targetWorksets = worksets.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             targetWorksets = worksets.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).ToList();
                             break;
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var regex1 = new Regex(flt.Value);
-                            targetWorksets = worksets.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
+                            targetWorksets = worksets.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? regex1.IsMatch(x.Name) : !regex1.IsMatch(x.Name)).ToList();
                             break;
                     }
 
                     if (targetWorksets == null || targetWorksets.Count == 0)
                     {
-                        if (flt.Condition != FilterVM.Conditions.Equals && flt.Condition != FilterVM.Conditions.NotEquals)
+                        if (flt.Condition != FilterVM.Conditions.Equal && flt.Condition != FilterVM.Conditions.NotEqual)
                             break;
 
                         flt.Check.CheckResult.ErrorMessage = string.Format(MCResources.Warning_WorksetNotFound, flt.DisplayText);
@@ -833,7 +833,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 {
                     var elemFilters = new List<ElementFilter>();
 
-                    var inclusionFilters = subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Elements && x.Condition == FilterVM.Conditions.IncludeElements).ToList();
+                    var inclusionFilters = subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Category && x.Condition == FilterVM.Conditions.Included).ToList();
                     var inclusionFilter = GetInclusionFilter(revitDoc, inclusionFilters);
                     if (inclusionFilter != null)
                         elemFilters.Add(inclusionFilter);
@@ -863,29 +863,29 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     if (!ProcessTypeFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.TypeProperties), revitDoc))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeType);
 
-                    if (!ProcessInPlaceFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.General && x.Property == MCResources.Label_InPlace)))
+                    if (!ProcessInPlaceFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Family && x.Property == MCResources.Label_InPlace)))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeInPlace);
 
-                    if (!ProcessParameterFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Parameters && !(x.Condition == FilterVM.Conditions.Duplicated)), revitDoc, out var e))
+                    if (!ProcessParameterFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Parameter && !(x.Condition == FilterVM.Conditions.Duplicated)), revitDoc, out var e))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeParameter) + "\r\n\r\n" + e;
 
                     if (!ProcessAPIFilter(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.ApiParameters && !(x.Condition == FilterVM.Conditions.Duplicated))))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeApiParameter);
 
 
-                    if (!ProcessSpatialElementFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Rooms || x.Category == FilterVM.Categories.Spaces)))
+                    if (!ProcessSpatialElementFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Room || x.Category == FilterVM.Categories.Space)))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeSpace);
 
-                    if (!ProcessRedundancyFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.RedundancyFilters)))
+                    if (!ProcessRedundancyFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Redundant)))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeRedundant);
 
                     if (!ProcessDuplicatedParameterFilters(ref foundElems, subGroup.Filters.Where(x => x.Condition == FilterVM.Conditions.Duplicated), revitDoc))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeParameterDuplication);
 
-                    if (!ProcessHostFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.HostInstance)))
+                    if (!ProcessHostFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Host)))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeHost);
 
-                    if (!ProcessHostParameterFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.HostParameters), revitDoc))
+                    if (!ProcessHostParameterFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.HostParameter), revitDoc))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeHostParameter);
 
                     if (passesFirstGroup)
@@ -894,10 +894,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     {
                         switch (subGroup.Operator)
                         {
-                            case FilterVM.Operators.Intersection:
+                            case FilterVM.Operators.And:
                                 cheLem = cheLem.Intersect(foundElems, new ElementComparerID()).ToList();
                                 break;
-                            case FilterVM.Operators.NotIntersection:
+                            case FilterVM.Operators.Exclude:
                                 cheLem = cheLem.Except(foundElems, new ElementComparerID()).ToList();
                                 break;
                         }
@@ -998,11 +998,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 {
                     switch (flt.Condition)
                     {
-                        case FilterVM.Conditions.Equals:
+                        case FilterVM.Conditions.Equal:
                             var keepTypesEqual = linkedElements.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).Select(x => x.Id).ToList();
                             elems = elems.Where(x => keepTypesEqual.Contains(x.Id) || keepTypesEqual.Contains(x.GetTypeId())).ToList();
                             break;
-                        case FilterVM.Conditions.NotEquals:
+                        case FilterVM.Conditions.NotEqual:
                             var removeTypesNotEqual = linkedElements.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).Select(x => x.Id).ToList();
                             elems = elems.Where(x => !removeTypesNotEqual.Contains(x.Id) && !removeTypesNotEqual.Contains(x.GetTypeId())).ToList();
                             break;
@@ -1011,14 +1011,14 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 
                             elems = elems.Where(x => keepTypesContains.Contains(x.Id) || keepTypesContains.Contains(x.GetTypeId())).ToList();
                             break;
-                        case FilterVM.Conditions.NotContain:
+                        case FilterVM.Conditions.DoesNotContain:
                             var removeTypesNotContain = linkedElements.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).Select(x => x.Id).ToList();
                             elems = elems.Where(x => !removeTypesNotContain.Contains(x.Id) && !removeTypesNotContain.Contains(x.GetTypeId())).ToList();
                             break;
-                        case FilterVM.Conditions.BeginsWith:
-                        case FilterVM.Conditions.NotBeginWith:
+                        case FilterVM.Conditions.MatchesRegex:
+                        case FilterVM.Conditions.DoesNotMatchRegex:
                             var re = new Regex(flt.Value);
-                            var keepTypesWild = linkedElements.Where(x => flt.Condition == FilterVM.Conditions.BeginsWith ? re.IsMatch(x.Name) : !re.IsMatch(x.Name)).Select(x => x.Id).ToList();
+                            var keepTypesWild = linkedElements.Where(x => flt.Condition == FilterVM.Conditions.MatchesRegex ? re.IsMatch(x.Name) : !re.IsMatch(x.Name)).Select(x => x.Id).ToList();
                             elems = elems.Where(x => keepTypesWild.Contains(x.Id) || keepTypesWild.Contains(x.GetTypeId())).ToList();
                             break;
                     }
@@ -1142,10 +1142,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         SpatialElement spatialElement = null;
                         switch (filt.Category)
                         {
-                            case FilterVM.Categories.Rooms:
+                            case FilterVM.Categories.Room:
                                 spatialElement = (elem as FamilyInstance)?.Room;
                                 break;
-                            case FilterVM.Categories.Spaces:
+                            case FilterVM.Categories.Space:
                                 spatialElement = (elem as FamilyInstance)?.Space;
                                 break;
                         }
@@ -1162,11 +1162,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 
                             switch (filt.Condition)
                             {
-                                case FilterVM.Conditions.Equals:
+                                case FilterVM.Conditions.Equal:
                                     if ((spatialElement != null) && (filt.CaseInsensitive ? val.Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : val == filt.Value))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.NotEquals:
+                                case FilterVM.Conditions.NotEqual:
                                     if ((spatialElement != null) && (filt.CaseInsensitive ? !val.Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : val != filt.Value))
                                         foundElems.Add(elem);
                                     break;
@@ -1174,17 +1174,17 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                     if ((spatialElement != null) && (filt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(val, filt.Value, CompareOptions.IgnoreCase) >= 0 : val.Contains(filt.Value)))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.NotContain:
+                                case FilterVM.Conditions.DoesNotContain:
                                     if ((spatialElement != null) && (filt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(val, filt.Value, CompareOptions.IgnoreCase) < 0 : !val.Contains(filt.Value)))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.Exists:
+                                case FilterVM.Conditions.Defined:
                                     if (filt.Value == MCResources.Label_True && spatialElement != null && !string.IsNullOrEmpty(val))
                                         foundElems.Add(elem);
                                     else if (filt.Value == MCResources.Label_False && (spatialElement == null || string.IsNullOrEmpty(val)))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.NotExists:
+                                case FilterVM.Conditions.Undefined:
                                     if (filt.Value == MCResources.Label_True)
                                     {
                                         if (spatialElement == null || string.IsNullOrEmpty(val))
@@ -1193,10 +1193,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                     else if (filt.Value == MCResources.Label_False && spatialElement != null && !string.IsNullOrEmpty(val))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.BeginsWith:
-                                case FilterVM.Conditions.NotBeginWith:
+                                case FilterVM.Conditions.MatchesRegex:
+                                case FilterVM.Conditions.DoesNotMatchRegex:
                                     var re = new Regex(filt.Value);
-                                    if ((spatialElement != null) && (filt.Condition == FilterVM.Conditions.BeginsWith ? re.IsMatch(val) : !re.IsMatch(val)))
+                                    if ((spatialElement != null) && (filt.Condition == FilterVM.Conditions.MatchesRegex ? re.IsMatch(val) : !re.IsMatch(val)))
                                         foundElems.Add(elem);
                                     break;
                             }
@@ -1205,11 +1205,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         {
                             switch (filt.Condition)
                             {
-                                case FilterVM.Conditions.Equals:
+                                case FilterVM.Conditions.Equal:
                                     if ((filt.Value == MCResources.Label_True && spatialElement != null) || (filt.Value == MCResources.Label_False && spatialElement == null))
                                         foundElems.Add(elem);
                                     break;
-                                case FilterVM.Conditions.NotEquals:
+                                case FilterVM.Conditions.NotEqual:
                                     if ((filt.Value == MCResources.Label_True && spatialElement == null) || (filt.Value == MCResources.Label_False && spatialElement != null))
                                         foundElems.Add(elem);
                                     break;
@@ -1266,18 +1266,18 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 
                         switch (filt.Condition)
                         {
-                            case FilterVM.Conditions.Equals:
+                            case FilterVM.Conditions.Equal:
                                 if ((prop != null && filt.CaseInsensitive) ? propVal.ToString().Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal.ToString() == filt.Value)
                                     foundElems.Add(elem);
                                 break;
-                            case FilterVM.Conditions.NotEquals:
+                            case FilterVM.Conditions.NotEqual:
                                 if ((prop == null || filt.CaseInsensitive) ? !propVal.ToString().Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal.ToString() != filt.Value)
                                     foundElems.Add(elem);
                                 break;
                             case FilterVM.Conditions.GreaterThan:
                             case FilterVM.Conditions.LessThan:
-                            case FilterVM.Conditions.GreaterThanOrEquals:
-                            case FilterVM.Conditions.LessThanOrEquals:
+                            case FilterVM.Conditions.GreaterOrEqual:
+                            case FilterVM.Conditions.LessOrEqual:
                                 if ((prop != null) && (propVal != null) && (propVal is double))
                                 {
                                     var numPropVal = (double)propVal;
@@ -1291,10 +1291,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                             case FilterVM.Conditions.LessThan:
                                                 if (numPropVal < numFltVal) foundElems.Add(elem);
                                                 break;
-                                            case FilterVM.Conditions.GreaterThanOrEquals:
+                                            case FilterVM.Conditions.GreaterOrEqual:
                                                 if (numPropVal >= numFltVal) foundElems.Add(elem);
                                                 break;
-                                            case FilterVM.Conditions.LessThanOrEquals:
+                                            case FilterVM.Conditions.LessOrEqual:
                                                 if (numPropVal <= numFltVal) foundElems.Add(elem);
                                                 break;
                                         }
@@ -1305,18 +1305,18 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                 if ((prop != null && propVal != null && filt.CaseInsensitive) ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) >= 0 : propVal.ToString().Contains(filt.Value))
                                     foundElems.Add(elem);
                                 break;
-                            case FilterVM.Conditions.NotContain:
+                            case FilterVM.Conditions.DoesNotContain:
                                 if (prop != null)
                                 {
                                     if ((propVal == null || filt.CaseInsensitive) ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) < 0 : !propVal.ToString().Contains(filt.Value))
                                         foundElems.Add(elem);
                                 }
                                 break;
-                            case FilterVM.Conditions.Exists:
+                            case FilterVM.Conditions.Defined:
                                 if ((prop != null) && string.Equals(filt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase) || (prop == null) && string.Equals(filt.Value, MCResources.Label_False, StringComparison.CurrentCultureIgnoreCase))
                                     foundElems.Add(elem);
                                 break;
-                            case FilterVM.Conditions.NotExists:
+                            case FilterVM.Conditions.Undefined:
                                 if ((prop == null) && string.Equals(filt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase) || (prop != null) && string.Equals(filt.Value, MCResources.Label_False, StringComparison.CurrentCultureIgnoreCase))
                                     foundElems.Add(elem);
                                 break;
@@ -1325,11 +1325,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                     || (string.Equals(filt.Value, MCResources.Label_False, StringComparison.CurrentCultureIgnoreCase) && string.IsNullOrEmpty(propVal?.ToString())))
                                     foundElems.Add(elem);
                                 break;
-                            case FilterVM.Conditions.BeginsWith:
-                            case FilterVM.Conditions.NotBeginWith:
+                            case FilterVM.Conditions.MatchesRegex:
+                            case FilterVM.Conditions.DoesNotMatchRegex:
                                 if (propVal != null)
                                 {
-                                    if ((prop != null && filt.Condition == FilterVM.Conditions.BeginsWith) ? Regex.IsMatch(propVal.ToString(), filt.Value) : !Regex.IsMatch(propVal.ToString(), filt.Value))
+                                    if ((prop != null && filt.Condition == FilterVM.Conditions.MatchesRegex) ? Regex.IsMatch(propVal.ToString(), filt.Value) : !Regex.IsMatch(propVal.ToString(), filt.Value))
                                         foundElems.Add(elem);
                                 }
                                 break;
@@ -1357,7 +1357,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                     var duplicatedParameters = new List<Element>();
                     switch (filt.Category)
                     {
-                        case FilterVM.Categories.Parameters:
+                        case FilterVM.Categories.Parameter:
                             foreach (var group in elems.GroupBy(x => SharedRevit.GetParamValue(x, filt.Property, true, false, revitDoc)).Where(x => !string.IsNullOrEmpty(x.Key) && x.Count() > 1))
                             {
                                 duplicatedParameters.AddRange(group);

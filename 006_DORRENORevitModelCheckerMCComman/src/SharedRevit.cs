@@ -65,7 +65,7 @@ public static class SharedRevit
 		bool flag = (paramValue == "1" && list.Contains(flt.Value.ToLower())) || (paramValue == "0" && list2.Contains(flt.Value.ToLower()));
 		switch (flt.Condition)
 		{
-		case FilterVM.Conditions.Equals:
+		case FilterVM.Conditions.Equal:
 			if (parameter != null)
 			{
 				if (parameter.StorageType == StorageType.Double && Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) == Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5))
@@ -83,7 +83,7 @@ public static class SharedRevit
 				return false;
 			}
 			return false;
-		case FilterVM.Conditions.DoesNotEqual:
+		case FilterVM.Conditions.NotEqual:
 			if (parameter != null)
 			{
 				if (parameter.StorageType == StorageType.Double && Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) != Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5))
@@ -109,13 +109,13 @@ public static class SharedRevit
 				return Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) < Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5);
 			}
 			return false;
-		case FilterVM.Conditions.GreaterThanOrEqual:
+		case FilterVM.Conditions.GreaterOrEqual:
 			if (parameter != null)
 			{
 				return Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) >= Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5);
 			}
 			return false;
-		case FilterVM.Conditions.LessThanOrEqual:
+		case FilterVM.Conditions.LessOrEqual:
 			if (parameter != null)
 			{
 				return Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) <= Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5);
@@ -133,7 +133,7 @@ public static class SharedRevit
 				return !paramValue.Contains(flt.Value);
 			}
 			return CultureInfo.CurrentUICulture.CompareInfo.IndexOf(paramValue, flt.Value, CompareOptions.IgnoreCase) < 0;
-		case FilterVM.Conditions.Exists:
+		case FilterVM.Conditions.Defined:
 			if (parameter == null || !string.Equals(flt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase))
 			{
 				if (parameter == null)
@@ -143,7 +143,7 @@ public static class SharedRevit
 				return false;
 			}
 			return true;
-		case FilterVM.Conditions.DoesNotExist:
+		case FilterVM.Conditions.Undefined:
 			if (parameter == null)
 			{
 				return string.Equals(flt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase);
@@ -163,7 +163,7 @@ public static class SharedRevit
 				return false;
 			}
 			return false;
-		case FilterVM.Conditions.DoesNotHaveValue:
+		case FilterVM.Conditions.HasNoValue:
 			if (parameter != null && string.Equals(flt.Value, MCResources.Label_True, StringComparison.CurrentCultureIgnoreCase) && string.IsNullOrEmpty(GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc)))
 			{
 				return true;
@@ -187,12 +187,12 @@ public static class SharedRevit
 			}
 			return !regex.IsMatch(paramValue);
 		}
-		case FilterVM.Conditions.HasSameValue:
+		case FilterVM.Conditions.MatchesParameter:
 		{
 			Parameter parameter2 = GetParameter(flt.Value, e);
 			return parameter != null && parameter2 != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) == GetParamValue(parameter2, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);
 		}
-		case FilterVM.Conditions.DoesNotHaveSameValue:
+		case FilterVM.Conditions.DoesNotMatchParameter:
 		{
 			Parameter parameter2 = GetParameter(flt.Value, e);
 			return parameter != null && parameter2 != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) != GetParamValue(parameter2, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);

@@ -22,7 +22,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputValueNotStored;
+                ck.ResultCondition = CheckVM.ResultConditions.CountOnly;
 
                 // pull the path from central when in the cloud and we cannot get the path from the document itself
                 string analysisPath = revDoc.PathName;
@@ -58,7 +58,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputValueNotStored;
+                ck.ResultCondition = CheckVM.ResultConditions.CountOnly;
 
                 foreach(Element purgableElement in ObjectRetrieval.GetPurgableElements(revDoc))
                 {
@@ -84,7 +84,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 OptionsWarnings opt = (OptionsWarnings)ck.PrebuiltOptions;
-                ck.ResultCondition = opt.ShowList ? CheckVM.ResultConditions.OutputBoth : CheckVM.ResultConditions.OutputValueNotStored;
+                ck.ResultCondition = opt.ShowList ? CheckVM.ResultConditions.CountAndList : CheckVM.ResultConditions.CountOnly;
 
                 // get warnings for the project
                 foreach (FailureMessage message in revDoc.GetWarnings())
@@ -110,7 +110,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputPass;
+                ck.ResultCondition = CheckVM.ResultConditions.FailMatchingElements;
 
                 string docFileName = Path.GetFileNameWithoutExtension(revDoc.PathName);
 
@@ -129,7 +129,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputBoth;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
 
                 foreach (Phase phase in new FilteredElementCollector(revDoc).OfClass(typeof(Phase)).Cast<Phase>())
                 {
@@ -159,7 +159,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputBoth;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
 
                 foreach (IGrouping<string, Element> keynote in new FilteredElementCollector(revDoc)
                     .WhereElementIsElementType().ToElements()
@@ -190,7 +190,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputValueNotStored;
+                ck.ResultCondition = CheckVM.ResultConditions.CountOnly;
                 ck.CheckResult.ResultCustomValue = revDoc.Application.VersionName + " " + revDoc.Application.VersionBuild;
             }
             catch (Exception ex)
@@ -204,7 +204,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
         {
             try
             {
-                ck.ResultCondition = CheckVM.ResultConditions.OutputValueNotStored;
+                ck.ResultCondition = CheckVM.ResultConditions.CountOnly;
                 ck.CheckResult.ResultCustomValue = revDoc.Application.SharedParametersFilename;
             }
             catch (Exception ex)
@@ -219,7 +219,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 double totalSize = 0;
-                ck.ResultCondition = CheckVM.ResultConditions.OutputBoth;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
 
                 // calculate the family size of each editable family
                 var dict = new System.Collections.Generic.Dictionary<Family, double>();
@@ -252,7 +252,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
                 }
 
                 // options
-                ck.CheckResult.NonCountedItemsListMode = CheckResultVM.ListMode.Hide;
+                ck.CheckResult.NonCountedItemsListMode = CheckResultVM.ListMode.Value;
                 ck.CheckResult.ShowValues = true;
                 ck.CheckResult.ValueSorting = ListSortDirection.Descending;
                 string totalSizeString = Math.Round(totalSize, 2).ToString("#,##0.##") + " KB";

@@ -16,7 +16,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 // Modyfy resukt condition
-                ck.ResultCondition = CheckVM.ResultConditions.Ignore;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
                 // get raster images
                 IList<Element> rasteres = ObjectRetrieval.GetAllByCategory(BuiltInCategory.OST_RasterImages, ObjectRetrieval.ObjectHeirarchy.InstanceOnly, doc, false, true, ObjectRetrieval.ViewOption.Any);
                 // add raster images to result list
@@ -38,7 +38,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 // Modyfy resukt condition
-                ck.ResultCondition = CheckVM.ResultConditions.Ignore;        
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;        
                 // get cad links
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfClass(typeof(CADLinkType));
@@ -61,7 +61,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 // Modyfy resukt condition
-                ck.ResultCondition = CheckVM.ResultConditions.Ignore;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
                 // get links and import cad links
                 ElementMulticlassFilter filter = new ElementMulticlassFilter((new List<Type>() { typeof(RevitLinkInstance), typeof(ImportInstance) }));
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
@@ -85,7 +85,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 // Modyfy resukt condition
-                ck.ResultCondition = CheckVM.ResultConditions.Ignore;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
                 // get links 
                 FilteredElementCollector collector = new FilteredElementCollector(doc);
                 collector.OfClass(typeof(RevitLinkType));
@@ -110,7 +110,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             try
             {
                 // Modyfy result condition
-                ck.ResultCondition = CheckVM.ResultConditions.Ignore;
+                ck.ResultCondition = CheckVM.ResultConditions.CountAndList;
                 // get import instances
                 foreach (ImportInstance itm in new FilteredElementCollector(revDoc).OfClass(typeof(ImportInstance)).Cast<ImportInstance>().Where(x => !x.IsLinked && (revDoc.GetElement(x.GetTypeId()) is CADLinkType cad) && cad.Name.ToLower().EndsWith(".skp")))
                 {

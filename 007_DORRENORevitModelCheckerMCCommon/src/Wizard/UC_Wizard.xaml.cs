@@ -138,6 +138,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
 
 
 
+        // the Continue button of the data entry pages
+        private void BtnContinue_Click(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as OptionPageVM)?.CompletePage();
+        }
         void PushSizeTo()
         {
             WizardVM vm = this.DataContext as WizardVM;
