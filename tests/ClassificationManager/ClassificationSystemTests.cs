@@ -16,7 +16,7 @@ namespace DORRENO.Tests.ClassificationManager
 	/// </summary>
 	public class ClassificationSystemTests
 	{
-		static List<ClassificationSystem> Load(string workbook, bool expectLoaded = true)
+		internal static List<ClassificationSystem> Load(string workbook, bool expectLoaded = true)
 		{
 			var db = SharedItems.GetClassificationDatabase(workbook);
 			db.ValidateLocalPath();

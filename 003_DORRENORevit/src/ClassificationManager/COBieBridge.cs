@@ -111,15 +111,18 @@ namespace DORRENO.Revit.ClassificationManager
                 switch (paramType)
                 {
                     case CobieParameterType.System:
+                    case CobieParameterType.Category:
                         result = (string)_getCobieParameter.Invoke(null, new object[] { "COBie.System.Category", doc, errorText });
                         break;
                     case CobieParameterType.Type:
                         result = (string)_getCobieParameter.Invoke(null, new object[] { "COBie.Type.Category", doc, errorText });
                         break;
                     case CobieParameterType.Facility:
+                    case CobieParameterType.ComponentDescription:
                         result = (string)_getCobieParameter.Invoke(null, new object[] { "COBie.Facility.Category", doc, errorText });
                         break;
                     case CobieParameterType.Space:
+                    case CobieParameterType.SystemDescription:
                         result = (string)_getCobieParameter.Invoke(null, new object[] { "COBie.Space.Category", doc, errorText });
                         break;
                 }

@@ -123,8 +123,7 @@ namespace DORRENO.Revit.ClassificationManager
 
         if (setErrors.Count > 0)
         {
-          Wnd_Errors wnd_Errors = new Wnd_Errors(Cmel.Label_ParameterSetErrors, setErrors);
-          wnd_Errors.ShowDialog();
+          ShowErrors(setErrors);
         }
         t.Commit();
       }
@@ -134,6 +133,13 @@ namespace DORRENO.Revit.ClassificationManager
     }
 
     public string GetName() => Cmel.Name_ExternalEvent_Assign;
+
+    // The error window on its own, so that the assignment runs where no window can.
+    private static void ShowErrors(List<Exception> setErrors)
+    {
+      Wnd_Errors wnd_Errors = new Wnd_Errors(Cmel.Label_ParameterSetErrors, setErrors);
+      wnd_Errors.ShowDialog();
+    }
 
     private void SetEntry(Document doc, ClassificationSystem sysCurrent, ValueEntry currentEntry,
         bool blankOnly, List<ElementId> selectionIds, ref List<Exception> setErrors,

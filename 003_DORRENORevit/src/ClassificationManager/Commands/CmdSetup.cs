@@ -60,6 +60,16 @@ public class CmdSetup : IExternalCommand
             return Result.Cancelled;
         }
 
+        var result = SetupDocument(uiApp, xsMgr, setupVm);
+        return result == Result.Succeeded ? RefreshManager(doc, setupVm) : result;
+    }
+
+    /// <summary>
+    /// The steps of Setup after its window: stores the chosen workbook in the document and binds its shared parameters.
+    /// </summary>
+    internal static Result SetupDocument(UIApplication uiApp, XsMgr.XSManager xsMgr, SetupVM setupVm)
+    {
+        Document doc = uiApp.ActiveUIDocument.Document;
         if (xsMgr.SetFieldData(
                 SharedItems.FnExcelPath,
                 setupVm.SelectedDb.FilePath,
@@ -262,6 +272,11 @@ public class CmdSetup : IExternalCommand
 
         #endregion
 
+        return Result.Succeeded;
+    }
+
+    private static Result RefreshManager(Document doc, SetupVM setupVm)
+    {
         #region refresh manager database (if open)
         if ((SharedItems.ActiveManagerWindow != null) &&
             (SharedItems.ActiveManagerWindow.Visibility == System.Windows.Visibility.Visible))
