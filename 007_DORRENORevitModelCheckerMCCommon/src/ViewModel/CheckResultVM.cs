@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Data;
-using DORRENO.Revit.ModelChecker.MCCommon.Report;
 using Binding = System.Windows.Data.Binding;
 
 namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
@@ -15,7 +14,8 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
     public class CheckResultVM : NotifyBase
     {
         private string _errorMessage;
-        private readonly CollectionViewSource _itemsSource;
+        private CollectionViewSource _itemsSource;
+        private bool _hasItemsView;
         private bool _showCountColumn;
         private ListSortDirection _valueSort = ListSortDirection.Descending;
         private ListSortDirection _countSort = ListSortDirection.Descending;
@@ -27,8 +27,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
         public CheckResultVM(CheckVM check)
         {
             ListItems = new ObservableCollection<ElementData>();
-            _itemsSource = new CollectionViewSource {Source = ListItems};
-            UpdateSortDescriptions();
             HostCheck = check;
             CheckWasRun = false;
         }
@@ -185,7 +183,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
             }
         }
 
-        public ICollectionView ListItemsView => _itemsSource.View;
+        public ICollectionView ListItemsView => (_hasItemsView ? _itemsSource : CreateItemsSource()).View;
 
         public string FailureMessage => HostCheck.FailureMessage;
         public string TotalDisplay => ListItems.Sum(x => x.ItemsCount).ToString("#,##0.##");
@@ -220,7 +218,21 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
 
         public bool CheckWasRun { get; set; }
 
+        // the sorted view is made when a window or report first lists the items
+        private CollectionViewSource CreateItemsSource()
+        {
+            _itemsSource = new CollectionViewSource {Source = ListItems};
+            _hasItemsView = true;
+            UpdateSortDescriptions();
+            return _itemsSource;
+        }
+
         private void UpdateSortDescriptions()
+        {
+            if (_hasItemsView) SortItemsSource();
+        }
+
+        private void SortItemsSource()
         {
             _itemsSource.SortDescriptions.Clear();
             if (ShowCountColumn)
