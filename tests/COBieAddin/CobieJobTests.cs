@@ -138,7 +138,7 @@ namespace DORRENO.Tests.COBieAddin
 		}
 
 		[Fact]
-		public void ClassificationManagerGetsTheParameterTheStoredMapGivesAsItCallsTheBridge()
+		public void BridgeGivesTheClassificationManagerTheMappedParameterAndFindsItsBridge()
 		{
 			var p = new CobieProject().Start();
 			var map = SharedRevit.ParamMap.Mappings;
@@ -151,6 +151,11 @@ namespace DORRENO.Tests.COBieAddin
 			Assert.Equal("Classification.Type", Ask("COBie.Type.Category"));
 			Assert.Equal("COBie.System.Category", Ask("COBie.System.Category"));
 			Assert.Equal(string.Empty, Ask("COBie.Space.Category"));
+
+			// and the other way: once the Classification Manager add-in is loaded, COBie finds its bridge
+			Assert.Equal("DORRENO.Revit.ClassificationManager.dll", System.IO.Path.GetFileName(typeof(DORRENO.Revit.ClassificationManager.COBieBridge).Assembly.Location));
+			Assert.True(CMBridge.HasClassificationManagerConnection);
+			Assert.Equal(string.Empty, CMBridge.ConnectionFeedback);
 		}
 
 		[Fact]
