@@ -57,6 +57,7 @@ namespace Autodesk.Revit.DB
         internal int OpenGroups;
         internal List<ElementId> SelectedIds = new List<ElementId>();
         internal View ActiveView;
+        private ProjectLocation activeProjectLocation;
 
         // Stand-in: a new open document of the application (a new application when none is given), registered under
         // its path so that Application.OpenDocumentFile finds it again after Close. A project document holds its
@@ -118,6 +119,15 @@ namespace Autodesk.Revit.DB
 
         // Stand-in: the user worksets (FilteredWorksetCollector reads them).
         public List<Workset> Worksets { get; } = new List<Workset>();
+
+        public bool IsWorkshared => Worksets.Count > 0;
+
+        // Stand-in: the internal location until a test sets another.
+        public ProjectLocation ActiveProjectLocation
+        {
+            get => activeProjectLocation ?? (activeProjectLocation = AddElement(new ProjectLocation { Name = "Internal" }));
+            set => activeProjectLocation = value;
+        }
 
         internal IEnumerable<Element> AllElements => elements.Values;
 
@@ -330,6 +340,7 @@ namespace Autodesk.Revit.DB
             foreach (KeyValuePair<BuiltInCategory, BuiltInCategory> p in Parents)
             {
                 all[(int)p.Key].Parent = all[(int)p.Value];
+                all[(int)p.Value].SubCategories.Add(all[(int)p.Key]);
                 all[(int)p.Key].AllowsBoundParameters = false;
             }
         }
@@ -364,6 +375,8 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
 
         public Category Parent { get; internal set; }
+
+        public List<Category> SubCategories { get; } = new List<Category>();
 
         public bool AllowsBoundParameters { get; set; } = true;
     }

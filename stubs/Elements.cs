@@ -145,6 +145,8 @@ namespace Autodesk.Revit.DB
             Track(Entities, new Dictionary<Guid, Entity>(Entities) { [entity.Schema.GUID] = new Entity(entity) }, x => Entities = x);
         }
 
+        public bool IsHidden(View view) => view.IsElementHidden(Id);
+
         public ElementOnPhaseStatus GetPhaseStatus(ElementId phaseId)
         {
             List<ElementId> phases = Document.AllElements.OfType<Phase>().Select(x => x.Id).ToList();
@@ -339,6 +341,63 @@ namespace Autodesk.Revit.DB
 
     public class DesignOption : Element
     {
+    }
+
+    public class AreaScheme : Element
+    {
+    }
+
+    public class AreaVolumeSettings : Element
+    {
+        public bool ComputeVolumes { get; set; }
+
+        // Stand-in: the document's settings element, added on first use.
+        public static AreaVolumeSettings GetAreaVolumeSettings(Document document) =>
+            document.AllElements.OfType<AreaVolumeSettings>().FirstOrDefault() ?? document.AddElement(new AreaVolumeSettings());
+    }
+
+    public class BrowserOrganization : Element
+    {
+        // Stand-in: set for the organization of sheets (the first one of each kind in the document is the current one).
+        public bool ForSheets { get; set; }
+
+        public static BrowserOrganization GetCurrentBrowserOrganizationForViews(Document document) =>
+            document.AllElements.OfType<BrowserOrganization>().FirstOrDefault(x => !x.ForSheets);
+
+        public static BrowserOrganization GetCurrentBrowserOrganizationForSheets(Document document) =>
+            document.AllElements.OfType<BrowserOrganization>().FirstOrDefault(x => x.ForSheets);
+    }
+
+    public class ProjectLocation : Element
+    {
+        // Stand-in: one position for every point (the code asks for the origin's).
+        public ProjectPosition Position { get; set; } = new ProjectPosition(0, 0, 0, 0);
+
+        public ProjectPosition GetProjectPosition(XYZ point) => Position;
+    }
+
+    public class ProjectPosition
+    {
+        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle)
+        {
+            EastWest = eastWest;
+            NorthSouth = northSouth;
+            Elevation = elevation;
+            Angle = angle;
+        }
+
+        public double EastWest { get; set; }
+
+        public double NorthSouth { get; set; }
+
+        public double Elevation { get; set; }
+
+        public double Angle { get; set; }
+    }
+
+    public class ScheduleSheetInstance : Element
+    {
+        public ElementId ScheduleId { get; set; } = ElementId.InvalidElementId;
     }
 
     public class Material : Element
@@ -650,7 +709,11 @@ namespace Autodesk.Revit.DB
         public WorksetId Id { get; }
 
         public string Name { get; }
+
+        public WorksetKind Kind { get; set; } = WorksetKind.UserWorkset;
     }
+
+    public enum WorksetKind { OtherWorkset, UserWorkset, FamilyWorkset, StandardWorkset, ViewWorkset }
 
     public class WorksetId
     {

@@ -82,7 +82,15 @@ namespace Autodesk.Revit.DB
             doc = document;
         }
 
-        public IEnumerator<Workset> GetEnumerator() => doc.Worksets.ToList().GetEnumerator();
+        private WorksetKind? kind;
+
+        public FilteredWorksetCollector OfKind(WorksetKind worksetKind)
+        {
+            kind = worksetKind;
+            return this;
+        }
+
+        public IEnumerator<Workset> GetEnumerator() => doc.Worksets.Where(x => kind == null || x.Kind == kind).ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

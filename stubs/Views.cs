@@ -91,6 +91,10 @@ namespace Autodesk.Revit.DB
 
     public class ViewSheet : View
     {
+        // Stand-in: the ids of the views placed on the sheet (a test adds them).
+        public HashSet<ElementId> PlacedViews { get; } = new HashSet<ElementId>();
+
+        public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(PlacedViews);
     }
 
     public class TableView : View
@@ -99,6 +103,7 @@ namespace Autodesk.Revit.DB
 
     public class ViewSchedule : TableView
     {
+        public bool IsTitleblockRevisionSchedule { get; set; }
     }
 
     public class OverrideGraphicSettings

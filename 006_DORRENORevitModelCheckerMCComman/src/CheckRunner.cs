@@ -873,7 +873,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeApiParameter);
 
 
-                    if (!ProcessSpatialElementFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Room || x.Category == FilterVM.Categories.Space)))
+                    if (!ProcessSpatialElementFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Room || x.Category == FilterVM.Categories.Space || x.Category == FilterVM.Categories.RoomPlaced || x.Category == FilterVM.Categories.SpacePlaced)))
                         ck.CheckResult.ErrorMessage = string.Format(MCResources.Warning_FilterApplyFailed, MCResources.Warning_FilterTypeSpace);
 
                     if (!ProcessRedundancyFilters(ref foundElems, subGroup.Filters.Where(x => x.Category == FilterVM.Categories.Redundant)))
@@ -1143,9 +1143,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                         switch (filt.Category)
                         {
                             case FilterVM.Categories.Room:
+                            case FilterVM.Categories.RoomPlaced:
                                 spatialElement = (elem as FamilyInstance)?.Room;
                                 break;
                             case FilterVM.Categories.Space:
+                            case FilterVM.Categories.SpacePlaced:
                                 spatialElement = (elem as FamilyInstance)?.Space;
                                 break;
                         }

@@ -13,7 +13,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
 {
     using DORRENO.Revit.ModelChecker.MCCommon.Localization;
     using DORRENO.Revit.ModelChecker.MCCommon.PrebuiltConfig;
-    using DORRENO.Revit.ModelChecker.MCCommon.PrebuiltConfigBase;
     using DORRENO.Revit.ModelChecker.MCCommon.ViewModel;
 
     public static class General
