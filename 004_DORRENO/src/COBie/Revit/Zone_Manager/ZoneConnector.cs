@@ -8,12 +8,11 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
-using COBieAuthor;
 using JetBrains.Annotations;
 using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Zone_Manager;
 using DORRENO.COBie.Core.Localization;
-using SharedRevit;
+using static DORRENO.COBie.Revit.SharedRevit;
 using Color = Autodesk.Revit.DB.Color;
 using Document = Autodesk.Revit.DB.Document;
 using Floor = Autodesk.Revit.DB.Floor;
@@ -80,7 +79,7 @@ namespace DORRENO.COBie.Revit.Zone_Manager
                 var grouping = new LevelGrouping(levelGrouping.Key,
                     levelGrouping.Key == ElementId.InvalidElementId.IntegerValue
                         ? CobieResources.DefaultText_Unplaced
-                        : _doc.GetElement(new ElementId(levelGrouping.Key)).Name, zones);
+                        : _doc.GetElement(new ElementId(levelGrouping.Key)).Name, zones, levelGrouping);
 
                 returnArr.Add(grouping);
             }
