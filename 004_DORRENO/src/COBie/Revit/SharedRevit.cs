@@ -2590,6 +2590,7 @@ namespace DORRENO.COBie.Revit
         private static bool ProjectUsesToolkit(Document doc)
         {
             Element proj = doc.ProjectInformation;
+            if (proj == null) return false; // a family document has no project information, nor the toolkit's parameters
 
             Parameter pSn = proj.LookupParameter("COBieSiteName");
             Parameter pFa = proj.LookupParameter("COBieFacilityAreaMeasurement");
