@@ -77,6 +77,9 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => TypeId;
 
+        // Stand-in: the geometry is not modelled, so no element has a bounding box.
+        public BoundingBoxXYZ get_BoundingBox(View view) => null;
+
         public void ChangeTypeId(ElementId typeId) => Track(TypeId, typeId, x => TypeId = x);
 
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => returnPaintMaterials ? new List<ElementId>() : MaterialIds.ToList();

@@ -231,6 +231,13 @@ namespace Autodesk.Revit.DB
         public void Append(Curve curve) => Items.Add(curve);
     }
 
+    public class BoundingBoxXYZ
+    {
+        public XYZ Min { get; set; }
+
+        public XYZ Max { get; set; }
+    }
+
     public abstract class Location
     {
     }
