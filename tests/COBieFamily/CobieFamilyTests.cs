@@ -5,6 +5,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BIT.GraphicElements;
+using DORRENO.COBie.Core;
 using DORRENO.COBie.Core.Localization;
 using DORRENO.COBie.Revit;
 using DORRENO.COBie.Revit.Shell;
@@ -94,20 +95,30 @@ namespace DORRENO.Tests.COBieFamily
 				t.Start();
 				lamp.FamilyManager.AddBuiltInParameter(BuiltInParameter.INVALID, "COBie.Type.Name", StorageType.Double);
 				lamp.FamilyManager.AddBuiltInParameter(BuiltInParameter.INVALID, "COBie.Type.Category", StorageType.Integer);
+				lamp.FamilyManager.Set(lamp.FamilyManager.AddBuiltInParameter(BuiltInParameter.ALL_MODEL_DESCRIPTION, "Description", StorageType.String), "Desk lamp");
 				t.Commit();
 			}
+			// the lamp's stored map makes its COBie description of two parameters, the first its own Description
+			SharedRevit.SetXsDocument(lamp);
+			SharedRevit.ParamMap = SharedRevit.GetParameterMap(lamp, SharedRevit.MyXS);
+			var description = SharedRevit.ParamMap.Mappings.First(x => x.RootParameterName == "COBie.Type.Description").Fields;
+			description[0].Text = "Description";
+			description.Add(new ParameterMappingField { Text = "Keynote" });
+			SharedRevit.SaveData();
+			SharedRevit.MyXS = null;
 			File.WriteAllText(Path.Combine(folder, "Broken.rfa"), string.Empty);
 
 			var shown = Run(new UIApplication(app), folder).Single();
 
 			Assert.Equal(CobieResources.Warning_FamilyProcessErrors, shown.Main);
 			var lines = shown.Content.Split("\r\n");
-			Assert.Equal(3, lines.Length);
+			Assert.Equal(4, lines.Length);
 			Assert.Contains(lines, x => x.StartsWith("Broken: " + CobieResources.Warning_FamilyOpenFailed));
 			Assert.Contains("Lamp: COBie.Type.Category: " + CobieResources.Warning_FamilyParameterStorageType, lines);
 			Assert.Contains("Lamp: COBie.Type.Name: " + CobieResources.Warning_FamilyParameterMismatchDouble, lines);
+			Assert.Contains("Lamp: COBie.Type.Description: " + CobieResources.Warning_MulitpleMappingsNotSupported, lines);
 			Assert.Equal("Table_Table", Value(table, "Table", "COBie.Type.Description"));
-			Assert.Equal("Lamp_Lamp", Value(lamp, "Lamp", "COBie.Type.Description"));
+			Assert.Equal("Desk lamp", Value(lamp, "Lamp", "Description"));
 			Assert.False(table.IsValidObject || lamp.IsValidObject);
 		}
 	}

@@ -217,10 +217,22 @@ namespace DORRENO.COBie.Revit.Shell
         }
 
         /// <summary>
-        /// Sets the family parameter a root parameter is mapped to on the current type; a parameter that cannot hold text is reported.
+        /// Sets the family parameter a root parameter is mapped to on the current type; a parameter that cannot hold text, or a
+        /// mapping of several parameters (as Update refuses it: its first parameter would be overwritten), is reported.
         /// </summary>
         private static void SetTypeValue(FamilyManager fm, string rootParameterName, string value, string name, List<string> errors)
         {
+            if (SharedRevit.ParamMap.Mappings.FirstOrDefault(x => x.RootParameterName == rootParameterName)?.Fields.Count(x => x.IsParameter) > 1)
+            {
+                string multi = name + ": " + rootParameterName + ": " + CobieResources.Warning_MulitpleMappingsNotSupported;
+                if (!errors.Contains(multi))
+                {
+                    errors.Add(multi);
+                }
+
+                return;
+            }
+
             FamilyParameter p = fm.get_Parameter(SharedRevit.ParamMap.GetSingleParamName(rootParameterName));
             if (p == null)
             {
