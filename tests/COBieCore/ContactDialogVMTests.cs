@@ -48,7 +48,6 @@ namespace DORRENO.Tests.COBieCore
 			Assert.True(contact.HasValidationError);
 			var missing = new[] { ColumnTypes.Category, ColumnTypes.Company, ColumnTypes.Phone, ColumnTypes.CreatedBy }.Select(x => x.GetDisplayValue());
 			Assert.Equal(string.Format(CobieResources.Validation_Contact_MissingFields, string.Join(", ", missing)), contact.ValidationText);
-			Assert.All(missing, m => Assert.Contains(m, contact.ValidationText));
 			Assert.Contains("jane@example.com", contact.Creator.CreatedByOptions);
 
 			Fill(contact, "jane@example.com");

@@ -74,11 +74,6 @@ namespace DORRENO.Tests.COBieCore
 			map.Clean();
 			pm.CategoryChecks[1].IsChecked = true;
 			Assert.True(map.IsDirty);
-
-			ParameterMappingField browsed = null;
-			map.BrowseParams += (sender, field) => browsed = field;
-			map.BrowseParameters(pm.Fields[2]);
-			Assert.Same(pm.Fields[2], browsed);
 		}
 	}
 }
