@@ -1,10 +1,8 @@
-using System.Collections.Generic;
 using System.Linq;
-using BIT.GraphicElements;
 using DORRENO.COBie.Core.Contacts;
 using DORRENO.COBie.Core.Localization;
+using DORRENO.Tests.COBieAddin;
 using Xunit;
-using static BIT.GraphicElements.AutodeskMessagebox;
 using static DORRENO.COBie.Core.Enums;
 
 namespace DORRENO.Tests.COBieCore
@@ -20,16 +18,6 @@ namespace DORRENO.Tests.COBieCore
 				f.Value = "x";
 		}
 
-		static List<string> WithMessageBox(System.Action action)
-		{
-			var shown = new List<string>();
-			var saved = AutodeskMessagebox.Presenter;
-			AutodeskMessagebox.Presenter = (title, main, content, image, buttons, def, cancel) => { shown.Add(main); return AutodeskMessageboxResults.OK; };
-			try { action(); }
-			finally { AutodeskMessagebox.Presenter = saved; }
-			return shown;
-		}
-
 		[Fact]
 		public void CreatesRefusesIncompleteContactAndSavesItOnceComplete()
 		{
@@ -41,7 +29,7 @@ namespace DORRENO.Tests.COBieCore
 			Assert.Same(contact, vm.Contacts.Single());
 
 			contact.Email.Value = "jane@example.com";
-			var shown = WithMessageBox(() => Assert.False(vm.SaveCurrent()));
+			var shown = CobieProject.Messages(() => Assert.False(vm.SaveCurrent()));
 
 			Assert.Equal(new[] { CobieResources.Warning_InvalidContactsTitle }, shown);
 			Assert.Null(savedVm);
@@ -52,7 +40,7 @@ namespace DORRENO.Tests.COBieCore
 
 			Fill(contact, "jane@example.com");
 			Assert.True(vm.IsDirty);
-			Assert.Empty(WithMessageBox(() => Assert.True(vm.SaveCurrent())));
+			Assert.Empty(CobieProject.Messages(() => Assert.True(vm.SaveCurrent())));
 			Assert.Same(vm, savedVm);
 			Assert.False(contact.HasValidationError);
 			Assert.False(vm.IsDirty);
@@ -67,7 +55,7 @@ namespace DORRENO.Tests.COBieCore
 			vm.CreateNewContact();
 			Fill(vm.EditingContact, "same@example.com");
 
-			var shown = WithMessageBox(() => Assert.False(vm.SaveCurrent()));
+			var shown = CobieProject.Messages(() => Assert.False(vm.SaveCurrent()));
 
 			Assert.Single(shown);
 			Assert.All(vm.Contacts, c => Assert.Equal(CobieResources.Validation_Contacts_EmailExists, c.ValidationText));
