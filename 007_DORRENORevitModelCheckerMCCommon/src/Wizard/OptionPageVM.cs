@@ -91,17 +91,29 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
     }
 
     /// <summary>
-    /// A page where the user enters data, then continues to a fixed next page.
+    /// A page where the user enters data, then continues to a fixed next page, or to the "USER DEFINED" page for a value left to the user.
     /// </summary>
     public abstract class PageDataEntry : OptionPageVM
     {
+        private bool _userDefined;
+
         public string NextPageId { get; set; }
+
+        /// <summary>The value is left to the user of the checkset</summary>
+        public bool UserDefined
+        {
+            get { return _userDefined; }
+            set { if (_userDefined == value) return; _userDefined = value; OnPropertyChanged("UserDefined"); OnPropertyChanged("CanContinue"); }
+        }
 
         public virtual bool CanContinue => true;
 
         public override void CompletePage()
         {
-            OnCompletionEvent(NextPageId, null);
+            if (UserDefined)
+                OnCompletionEvent("USER DEFINED", this);
+            else
+                OnCompletionEvent(NextPageId, null);
         }
     }
 }

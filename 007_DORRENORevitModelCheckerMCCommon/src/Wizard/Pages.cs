@@ -111,7 +111,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
         private UnitConverter.UnitClasses _unitClass = UnitConverter.UnitClasses.None;
         private UnitConverter.Units _unit = UnitConverter.Units.None;
         private bool _enableUnits;
-        private bool _userDefined;
 
         /// <summary>The conditions offered (Id = FilterVM.Conditions)</summary>
         public ObservableCollection<ListItemVM> Items { get; } = new ObservableCollection<ListItemVM>();
@@ -162,21 +161,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
             set { if (_enableUnits == value) return; _enableUnits = value; OnPropertyChanged("EnableUnits"); }
         }
 
-        public bool UserDefined
-        {
-            get { return _userDefined; }
-            set { if (_userDefined == value) return; _userDefined = value; OnPropertyChanged("UserDefined"); }
-        }
-
         public override bool CanContinue => !string.IsNullOrEmpty(ParameterName) && SelectedItem != null;
-
-        public override void CompletePage()
-        {
-            if (UserDefined)
-                OnCompletionEvent("USER DEFINED", this);
-            else
-                OnCompletionEvent(NextPageId, null);
-        }
 
         public override void Reset()
         {
@@ -195,7 +180,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
     public class PageLevel : PageDataEntry
     {
         private double _levelHeight;
-        private bool _userDefined;
 
         public PageLevel()
         {
@@ -215,21 +199,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
             set { if (_levelHeight == value) return; _levelHeight = value; OnPropertyChanged("LevelHeight"); }
         }
 
-        public bool UserDefined
-        {
-            get { return _userDefined; }
-            set { if (_userDefined == value) return; _userDefined = value; OnPropertyChanged("UserDefined"); }
-        }
-
         public override bool CanContinue => Comparers.Any(x => x.IsChecked);
-
-        public override void CompletePage()
-        {
-            if (UserDefined)
-                OnCompletionEvent("USER DEFINED", this);
-            else
-                OnCompletionEvent(NextPageId, null);
-        }
 
         public override void Reset()
         {
@@ -281,7 +251,6 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
         private bool _isNumber;
         private NamingObjectTypes _objectType;
         private string _text = string.Empty;
-        private bool _userDefined;
 
         public PageName()
         {
@@ -312,21 +281,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.Wizard
             set { if (_text == value) return; _text = value; OnPropertyChanged("Text"); OnPropertyChanged("CanContinue"); }
         }
 
-        public bool UserDefined
-        {
-            get { return _userDefined; }
-            set { if (_userDefined == value) return; _userDefined = value; OnPropertyChanged("UserDefined"); OnPropertyChanged("CanContinue"); }
-        }
-
         public override bool CanContinue => Comparers.Any(x => x.IsChecked) && (UserDefined || !string.IsNullOrEmpty(Text));
-
-        public override void CompletePage()
-        {
-            if (UserDefined)
-                OnCompletionEvent("USER DEFINED", this);
-            else
-                OnCompletionEvent(NextPageId, null);
-        }
 
         public override void Reset()
         {
