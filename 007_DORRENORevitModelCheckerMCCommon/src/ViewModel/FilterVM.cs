@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 
 namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
@@ -8,7 +9,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
     /// The enum member names are stored in the checkset xml.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("{Operator} {Category} {Property} {Condition} {Value}")]
-    public class FilterVM : NotifyBase
+    public class FilterVM : NotifyBase, IDataErrorInfo
     {
         #region enums
         public enum Categories
@@ -131,6 +132,11 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
                 return Value;
             }
         }
+
+        /// <summary>The error of a typed user-defined value (Validator), as the views that edit it show it</summary>
+        public string this[string columnName] => columnName == nameof(Value) && FieldIsUserDefined && !FieldIsCheckbox ? GetValueError() : null;
+
+        public string Error => null;
         #endregion properties
 
         #region methods
@@ -158,6 +164,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon.ViewModel
         {
             OnPropertyChanged(nameof(ShowOperator));
             OnPropertyChanged(nameof(IndentLevel));
+        }
+
+        private string GetValueError()
+        {
+            var result = new Validator { MyFilter = this }.Validate(Value, CultureInfo.CurrentCulture);
+            return result.IsValid ? null : result.ErrorContent as string;
         }
 
         /// <summary>The conditions that compare numbers</summary>
