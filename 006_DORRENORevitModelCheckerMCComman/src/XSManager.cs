@@ -156,15 +156,15 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                 return;
             }
 
-            Entity pInfoInitData = _revitDoc.ProjectInformation?.GetEntity(_schema);
+            Entity pInfoInitData = _revitDoc.ProjectInformation?.GetEntity(upgradeSchema);
             if (pInfoInitData == null || !pInfoInitData.IsValid())
             {
                 return;
             }
 
             // get the previous data if valid
-            string confPath = pInfoInitData.Get<string>(_schema.GetField("ConfigPath"));
-            string lastRep = pInfoInitData.Get<string>(_schema.GetField("LastReport"));
+            string confPath = pInfoInitData.Get<string>(upgradeSchema.GetField("ConfigPath"));
+            string lastRep = pInfoInitData.Get<string>(upgradeSchema.GetField("LastReport"));
 
             // convert the data
             SetFieldData("ConfigPath", confPath);
