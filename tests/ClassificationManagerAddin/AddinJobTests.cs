@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
+using BIT.GraphicElements;
 using DORRENO.Revit.ClassificationManager;
 using DORRENO.Revit.ClassificationManager.Commands;
 using DORRENO.Revit.ClassificationManager.Common;
@@ -20,6 +21,7 @@ namespace DORRENO.Tests.ClassificationManagerAddin
 	/// do not run at once: they share the add-in's statics (the cached XSManager, ExtEventAssign.ApplyManager) and the
 	/// session's schema, which Repair Schema erases.
 	/// </summary>
+	[Collection("MessageBox")]
 	public class AddinJobTests
 	{
 		static readonly Guid SchemaGuid = new Guid("5609f23c-90ce-4542-afe6-e1316277b752");
@@ -116,6 +118,19 @@ namespace DORRENO.Tests.ClassificationManagerAddin
 			Assert.Equal(Result.Succeeded, result);
 			Assert.NotSame(before, Schema.Lookup(SchemaGuid));
 			Assert.Equal("C:\\Classification.xlsx", SharedRevit.ForceXSManagerRecreate(doc).GetExcelPath());
+		}
+
+		[Fact]
+		public void AboutShowsTheTitleAndTheVersion()
+		{
+			var shown = new System.Collections.Generic.List<(string, string, string)>();
+			var saved = AutodeskMessagebox.Presenter;
+			AutodeskMessagebox.Presenter = (title, main, content, image, buttons, def, cancel) => { shown.Add((title, main, content)); return AutodeskMessagebox.AutodeskMessageboxResults.OK; };
+			var message = string.Empty;
+			try { Assert.Equal(Result.Succeeded, new CmdAbout().Execute(new ExternalCommandData(), ref message, new ElementSet())); }
+			finally { AutodeskMessagebox.Presenter = saved; }
+
+			Assert.Equal((CMResources.Application_Title_Short, CMResources.Application_Title_Short, string.Format(CMResources.Label_Version, "1.0.0.0")), shown.Single());
 		}
 
 		[Fact]
