@@ -45,10 +45,16 @@ namespace DORRENO.Tests.ClassificationManagerAddin
 			{
 				// Wnd_Setup's choice: the workbook, selected among the recent ones.
 				Assert.Equal(Result.Succeeded, CmdSetup.SetupDocument(Open(doc), doc.GetXSManager(), new SetupVM(workbook)));
+				// The user edits the workbook: a new row on its Parameters sheet, which the second run reads anew.
+				var sheets = TestWorkbook.SampleSheets();
+				var rows = sheets.Single(x => x.Name == "Parameters").Rows.ToList();
+				rows.Insert(5, new[] { "PARAM", "0b6a8e2e-1f6c-4a56-9f0e-2a1c3c4d5e03", TestWorkbook.ElementsDescription, "TEXT", null, "1", "1" });
+				File.Copy(TestWorkbook.Write(sheets.Select(x => x.Name == "Parameters" ? (x.Name, rows.ToArray()) : x).ToArray()), workbook, true);
 			}
 
 			Assert.Equal(workbook, SharedRevit.ForceXSManagerRecreate(doc).GetExcelPath());
-			Assert.Equal(2, doc.ParameterBindings.Size);
+			Assert.Equal(3, doc.ParameterBindings.Size);
+			Assert.IsType<TypeBinding>(doc.ParameterBindings.get_Item(wallType.LookupParameter(TestWorkbook.ElementsDescription).Definition));
 			var number = Assert.IsType<TypeBinding>(doc.ParameterBindings.get_Item(wallType.LookupParameter(TestWorkbook.ProductsNumber).Definition));
 			Assert.Contains(doc.Settings.Categories.get_Item(BuiltInCategory.OST_ProjectInformation), number.Categories);
 			var space = Assert.IsType<InstanceBinding>(doc.ParameterBindings.get_Item(room.LookupParameter(TestWorkbook.SpaceNumber).Definition));

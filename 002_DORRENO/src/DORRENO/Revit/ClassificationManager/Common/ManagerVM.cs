@@ -290,7 +290,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
             }
 
             var noLoaded = ((Enums.SystemFunctions[])Enum.GetValues(typeof(Enums.SystemFunctions)))
-                .Where(x => x != Enums.SystemFunctions.Invalid && unsortedGroups.All(y => y.Function != x));
+                .Where(x => x != Enums.SystemFunctions.Invalid && unsortedGroups.All(y => y.Function != x)).Distinct();
             foreach (var noneLoaded in noLoaded)
             {
                 unsortedGroups.Add(new SystemGroup(noneLoaded));

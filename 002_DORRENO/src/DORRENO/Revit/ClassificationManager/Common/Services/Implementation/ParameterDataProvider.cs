@@ -10,7 +10,12 @@ using DORRENO.Revit.ClassificationManager.Common.Enums;
 namespace DORRENO.Revit.ClassificationManager.Common.Services.Implementation {
     public class ParameterDataProvider : IParameterDataProvider {
         public IEnumerable <SharedParameterGroupData> GetParameters(ClassificationDatabase db) {
-            XlSheet sheet = GetFile(db).Sheets.FirstOrDefault(x => string.Equals(x.SheetName, "Parameters", StringComparison.CurrentCultureIgnoreCase));
+            XlFile file = GetFile(db);
+            try { return GetParameters(file); } finally { file.Close(); }
+        }
+
+        private List <SharedParameterGroupData> GetParameters(XlFile file) {
+            XlSheet sheet = file.Sheets.FirstOrDefault(x => string.Equals(x.SheetName, "Parameters", StringComparison.CurrentCultureIgnoreCase));
             if (sheet == null) {
                 return null;
             }
@@ -99,6 +104,10 @@ namespace DORRENO.Revit.ClassificationManager.Common.Services.Implementation {
 
         public Dictionary <SystemFunctions, List <string>> GetParametersRequiredBySystems(ClassificationDatabase db) {
             XlFile file = GetFile(db);
+            try { return GetParametersRequiredBySystems(file); } finally { file.Close(); }
+        }
+
+        private Dictionary <SystemFunctions, List <string>> GetParametersRequiredBySystems(XlFile file) {
             Dictionary <SystemFunctions, List <string>> parameterRequirementsByFunction = new Dictionary <SystemFunctions, List <string>>();
 
             //For each system sheet, add the name of any parameter column that's rquired...
