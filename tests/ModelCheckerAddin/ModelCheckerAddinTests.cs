@@ -182,6 +182,20 @@ namespace DORRENO.Tests.ModelCheckerAddin
         }
 
         [Fact]
+        public void Run_WhenTheStoredChecksetIsNotXml_RefusesAndStoresNothing()
+        {
+            var path = Path.Combine(_dir, "NotAChecks.xml");
+            File.WriteAllText(path, "not a checkset");
+            new XSManager(_doc).SetFieldData("ConfigPath", path);
+
+            Assert.Null(CmdRunCheck.GetRunConfiguration(_doc, out var result));
+
+            Assert.Equal(Result.Cancelled, result);
+            Assert.Equal(new[] { MCResources.Warning_ConfigNotLoaded }, _shown);
+            Assert.True(string.IsNullOrEmpty(new XSManager(_doc).GetFieldData(SharedRevit.XsNameLastReport)));
+        }
+
+        [Fact]
         public void Availability_ModelCommandsNeedAnOpenModel_HelpAboutAndConfiguratorDoNot()
         {
             var none = new UIApplication(new Application());

@@ -21,15 +21,9 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.ExCommands
             SharedRevit.RevitApp = commandData.Application;
             Document doc = commandData.Application.ActiveUIDocument.Document;
 
-            ConfigurationVM cfg = SharedRevit.GetConfigurationWithLocalChecks(doc, out Result result);
-            if (result != Result.Succeeded)
-                return result;
-
+            ConfigurationVM cfg = GetRunConfiguration(doc, out Result result);
             if (cfg == null)
-            {
-                AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_NoConfigTitle, MCResources.Warning_InvalidConfig, AutodeskMessagebox.AutodeskMessageboxImages.Warning);
-                return Result.Cancelled;
-            }
+                return result;
 
             // the run starts with the active model in the file list
             Dlg_RunOptions dlg = new Dlg_RunOptions(cfg);
@@ -45,6 +39,32 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.ExCommands
             CmdViewReport.ShowReport(runner.CheckResults, doc);
 
             return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// The model's checkset for the run; null, with the result to return, when there is none or it cannot be read.
+        /// </summary>
+        internal static ConfigurationVM GetRunConfiguration(Document doc, out Result result)
+        {
+            ConfigurationVM cfg = SharedRevit.GetConfigurationWithLocalChecks(doc, out result);
+            if (result != Result.Succeeded)
+                return null;
+
+            if (cfg == null)
+            {
+                AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_NoConfigTitle, MCResources.Warning_InvalidConfig, AutodeskMessagebox.AutodeskMessageboxImages.Warning);
+                result = Result.Cancelled;
+                return null;
+            }
+
+            if (!cfg.HasRead)
+            {
+                AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_ConfigNotLoaded, cfg.ReadException != null ? MCResources.Label_Error + ": " + cfg.ReadException.Message : string.Empty, AutodeskMessagebox.AutodeskMessageboxImages.FatalData);
+                result = Result.Cancelled;
+                return null;
+            }
+
+            return cfg;
         }
 
         /// <summary>
