@@ -103,38 +103,22 @@ namespace DORRENO.Tests.COBieAddin
 		{
 			var p = new CobieProject().Start();
 			p.BindCobieParameters();
+			var outside = p.Doc.AddElement(new FamilyInstance { TypeId = p.DoorType.Id, LevelId = p.Level.Id, ToRoom = p.Room }, BuiltInCategory.OST_Doors);
 			var contact = new Contact("Jane", "jane@dorreno.example", "DORRENO", "1", null, "Jane", "Doe", "", "", "", "", "", "", "", "", "", "");
 			// Dlg_Update's state on OK: every field set for all elements, not only the COBie ones
 			var vm = new FieldsVM(new[] { contact }, true, true) { COBieElementsOnly = false };
-			var cmd = new CmdUpdate();
-			typeof(CmdUpdate).GetField("_revDoc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(cmd, p.Doc);
-			var heirarchy = typeof(CmdUpdate).GetNestedType("Heirarchy", System.Reflection.BindingFlags.NonPublic);
-			var errors = new List<string>();
 
-			// the calls of Execute's field loop (CobieSheets.All: CreatedBy and ExternalId; Type: Name) for instances and types
-			void Set(FieldData fd, int level, string root, Func<Element, string> value, string blankRoot = "")
-			{
-				foreach (Element e in (IEnumerable<Element>)CobieProject.Call(typeof(CmdUpdate), cmd, "GetElements", fd, Enum.ToObject(heirarchy, level), vm.COBieElementsOnly, vm.Ungroup, blankRoot))
-					CobieProject.Call(typeof(CmdUpdate), cmd, "SetElemParam", e, fd, root, value(e), errors, errors, vm.SetBlankToNa);
-			}
-			using var t = new Transaction(p.Doc, "update");
-			t.Start();
-			var createdBy = vm.AllFields.Single(x => x.SheetType == CobieSheets.All && x.FieldType == ColumnTypes.CreatedBy);
-			Set(createdBy, 0, "COBie.CreatedBy", e => vm.SelectedContact.EmailText, "COBie.CreatedBy");
-			Set(createdBy, 1, "COBie.Type.CreatedBy", e => vm.SelectedContact.EmailText);
-			var externalId = vm.AllFields.Single(x => x.SheetType == CobieSheets.All && x.FieldType == ColumnTypes.ExternalId);
-			Set(externalId, 0, "COBie.ExternalIdentifier", e => e.UniqueId, "COBie.ExternalIdentifier");
-			Set(externalId, 1, "COBie.Type.ExternalIdentifier", e => e.UniqueId, "COBie.Type.ExternalIdentifier");
-			Set(vm.AllFields.Single(x => x.SheetType == CobieSheets.Type && x.FieldType == ColumnTypes.Name), 1, "COBie.Type.Name",
-				e => SharedRevit.GetExportName(e, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap)), "COBie.Type.Name");
-			t.Commit();
+			CmdUpdate.UpdateParameters(p.Doc, vm, (percent, step) => { }, out var catErrors, out var paramErrors);
 
-			Assert.Empty(errors);
+			Assert.Empty(catErrors);
+			Assert.Empty(paramErrors);
 			Assert.Equal("jane@dorreno.example", p.Doors[1].LookupParameter("COBie.CreatedBy").AsString());
 			Assert.Equal("jane@dorreno.example", p.DoorType.LookupParameter("COBie.Type.CreatedBy").AsString());
-			Assert.Equal(p.Doors[0].UniqueId, p.Doors[0].LookupParameter("COBie.ExternalIdentifier").AsString());
-			Assert.Equal(p.DoorType.UniqueId, p.DoorType.LookupParameter("COBie.Type.ExternalIdentifier").AsString());
+			Assert.Equal("jane@dorreno.example", p.Doc.ProjectInformation.LookupParameter("COBie.CreatedBy").AsString());
+			Assert.Equal(p.Doors[0].Id.IntegerValue.ToString(), p.Doors[0].LookupParameter("COBie.ExternalIdentifier").AsString());
+			Assert.Equal(p.DoorType.Id.IntegerValue.ToString(), p.DoorType.LookupParameter("COBie.Type.ExternalIdentifier").AsString());
 			Assert.Equal("Doors_Door", p.DoorType.LookupParameter("COBie.Type.Name").AsString());
+			Assert.Equal(p.Room.LookupParameter("COBie.Space.Name").AsString(), outside.LookupParameter("COBie.Component.Space").AsString());
 		}
 
 		[Fact]
@@ -169,6 +153,9 @@ namespace DORRENO.Tests.COBieAddin
 			var report = COBieXS.ClearStorage(p.Doc);
 
 			Assert.Contains(CobieResources.Info_ResetZonesSuccess, report);
+			// the session's COBie storage is dropped, so the next command reads the cleared storage anew
+			Assert.Null(SharedRevit.MyXS);
+			SharedRevit.SetXsDocument(p.Doc);
 			Assert.Equal(string.Empty, Stored("COBieDataStore") + Stored("IDList") + SharedRevit.MyXS.XSMgrZones.GetFieldData("Zones", true, "read"));
 			var manifest = XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "COBie.addin"));
 			Assert.Equal(new[] { typeof(COBieApp).FullName, typeof(CmdClearData).FullName },

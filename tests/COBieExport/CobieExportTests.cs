@@ -34,6 +34,7 @@ namespace DORRENO.Tests.COBieExport
 				e.LookupParameter("COBie").Set(1);
 				e.LookupParameter("COBie.CreatedBy").Set(Email);
 			}
+			p.Doc.ProjectInformation.LookupParameter("COBie.CreatedBy").Set(Email);
 			p.DoorType.LookupParameter("COBie.Type").Set(1);
 			p.DoorType.LookupParameter("COBie.Type.Name").Set("Door : Single");
 			t.Commit();
@@ -79,6 +80,7 @@ namespace DORRENO.Tests.COBieExport
 				var contact = Assert.Single(Rows(file, "Contact"));
 				Assert.Equal(Email, contact["Email"]);
 				Assert.Equal(Email, contact["CreatedBy"]);
+				Assert.Equal(Email, Assert.Single(Rows(file, "Facility"))["CreatedBy"]);
 				Assert.Equal(p.Level.UniqueId, Assert.Single(Rows(file, "Floor"))["ExtIdentifier"]);
 				// the space is not flagged for COBie: only the room is a Space row
 				var space = Assert.Single(Rows(file, "Space"));
@@ -98,6 +100,7 @@ namespace DORRENO.Tests.COBieExport
 
 			// the rows have no CreatedOn yet (Update sets it): the validation says so
 			Assert.Contains($"Component: {CobieResources.Validation_Export_RequiredParameterNotSet} (CreatedOn)", errors);
+			Assert.DoesNotContain($"Facility: {CobieResources.Validation_Export_RequiredParameterNotSet} (CreatedBy)", errors);
 		}
 
 		[Fact]

@@ -215,6 +215,7 @@ namespace DORRENO.COBie.Revit
                     stuff.Add(string.Format(CobieResources.Warning_ResetZonesFailed, ex4));
                 }
             }
+            SharedRevit.MyXS = null;
             return string.Join("\r\n", stuff);
         }
 

@@ -21,7 +21,7 @@ namespace DORRENO.COBie.Revit.Shell
     [Transaction(TransactionMode.Manual)]
     public class CmdUpdate : IExternalCommand
     {
-        private Document _revDoc;
+        private static Document _revDoc;
 
         #region IExternalCommand Interface
 
@@ -81,14 +81,56 @@ namespace DORRENO.COBie.Revit.Shell
                 return Result.Cancelled;
             }
 
+            Dlg_Progress progressDialog = new Dlg_Progress();
+            var wndHelper = new WindowInteropHelper(progressDialog);
+            wndHelper.Owner = Process.GetCurrentProcess().MainWindowHandle;
+            progressDialog.Show();
+            UpdateParameters(_revDoc, vm, progressDialog.UpdateProgress, out List<string> catErrors, out List<string> paramErrors);
+            progressDialog.Close();
+
+            #region Display Errors
+            if (catErrors.Count > 0)
+            {
+                ErrorDialogVM errVM = new ErrorDialogVM()
+                {
+                    Description = CobieResources.Warning_Update_CategoryErrors
+                };
+                foreach (var err in catErrors)
+                {
+                    errVM.Errors.Add(err);
+                }
+                Dlg_ErrorList dlg_ErrList = new Dlg_ErrorList(errVM);
+                dlg_ErrList.ShowDialog();
+            }
+
+            if (paramErrors.Count > 0)
+            {
+                ErrorDialogVM errVM = new ErrorDialogVM()
+                {
+                    Description = CobieResources.Warning_Update_ParametersSetFailed
+                };
+                foreach (var err in paramErrors)
+                {
+                    errVM.Errors.Add(err);
+                }
+                Dlg_ErrorList dlg_ErrList = new Dlg_ErrorList(errVM);
+                dlg_ErrList.ShowDialog();
+            }
+            #endregion
+
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Writes the values of the fields chosen in Dlg_Update to the model, in one transaction, and gives back the category and parameter errors met.
+        /// </summary>
+        internal static void UpdateParameters(Document doc, FieldsVM vm, Action<double, string> progress, out List<string> catErrors, out List<string> paramErrors)
+        {
+            _revDoc = doc;
             using (Transaction trans = new Transaction(_revDoc, CobieResources.TransactionName_UpdateParameterValues))
             {
-                Dlg_Progress progressDialog = new Dlg_Progress();
-                var wndHelper = new WindowInteropHelper(progressDialog);
-                wndHelper.Owner = Process.GetCurrentProcess().MainWindowHandle;
-                progressDialog.Show();
                 double stepValue = 0;
-                progressDialog.UpdateProgress(stepValue, CobieResources.ProgressSteps_Initializing);
+                progress(stepValue, CobieResources.ProgressSteps_Initializing);
 
                 
                 List<FieldData> activeFields = vm.AllFields.Where(x => x.FieldSetting != FieldSettings.None).ToList();
@@ -97,11 +139,11 @@ namespace DORRENO.COBie.Revit.Shell
                 double stepIncrement = 100d / activeFields.Count;
 
                 trans.Start();
-                List<string> paramErrors = new List<string>();
-                List<string> catErrors = new List<string>();
+                paramErrors = new List<string>();
+                catErrors = new List<string>();
                 foreach (FieldData fd in activeFields)
                 {
-                    progressDialog.UpdateProgress(
+                    progress(
                         stepValue,
                         string.Format(CobieResources.ProgressSteps_SettingField, fd.SheetName, fd.FieldName));
                     switch (fd.SheetType)
@@ -263,7 +305,7 @@ namespace DORRENO.COBie.Revit.Shell
                                 case ColumnTypes.Space:
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, vm.COBieElementsOnly, vm.Ungroup, "COBie.Component.Space"))
                                     {
-                                        var roomSpaces = SharedRevit.GetRoomOrSpace(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap));
+                                        var roomSpaces = SharedRevit.GetRoomOrSpace(elem, SharedRevit.MyXS.GetSettingVM(SharedRevit.ParamMap))?.Where(x => x != null).ToList();
                                         string value;
                                         if (roomSpaces == null || !roomSpaces.Any())
                                         {
@@ -315,40 +357,7 @@ namespace DORRENO.COBie.Revit.Shell
                     stepValue = stepValue + stepIncrement;
                 }
                 trans.Commit();
-                progressDialog.Close();
-
-                #region Display Errors
-                if (catErrors.Count > 0)
-                {
-                    ErrorDialogVM errVM = new ErrorDialogVM()
-                    {
-                        Description = CobieResources.Warning_Update_CategoryErrors
-                    };
-                    foreach (var err in catErrors)
-                    {
-                        errVM.Errors.Add(err);
-                    }
-                    Dlg_ErrorList dlg_ErrList = new Dlg_ErrorList(errVM);
-                    dlg_ErrList.ShowDialog();
-                }
-
-                if (paramErrors.Count > 0)
-                {
-                    ErrorDialogVM errVM = new ErrorDialogVM()
-                    {
-                        Description = CobieResources.Warning_Update_ParametersSetFailed
-                    };
-                    foreach (var err in paramErrors)
-                    {
-                        errVM.Errors.Add(err);
-                    }
-                    Dlg_ErrorList dlg_ErrList = new Dlg_ErrorList(errVM);
-                    dlg_ErrList.ShowDialog();
-                }
-                #endregion
             }
-
-            return Result.Succeeded;
         }
         #endregion
 
@@ -373,7 +382,7 @@ namespace DORRENO.COBie.Revit.Shell
         }
 
         private enum Heirarchy { Instance, Type, Both }
-        private IEnumerable<Element> GetElements(FieldData fd, Heirarchy objs, Boolean cobieOnly, Boolean ungroup, [Localizable(false)] string blankParamName = "")
+        private static IEnumerable<Element> GetElements(FieldData fd, Heirarchy objs, Boolean cobieOnly, Boolean ungroup, [Localizable(false)] string blankParamName = "")
         {
             // Get element categories
             List<BuiltInCategory> cats;
@@ -463,7 +472,7 @@ namespace DORRENO.COBie.Revit.Shell
             }
         }
 
-        private void SetElemParam(Element elem, FieldData fd, [Localizable(false)] string rootParamName, object newValue, ref List<string> catErrors, ref List<string> paramErrors, Boolean setBlankAsNa)
+        private static void SetElemParam(Element elem, FieldData fd, [Localizable(false)] string rootParamName, object newValue, ref List<string> catErrors, ref List<string> paramErrors, Boolean setBlankAsNa)
         {
             // Skip null PanelTypes
             if (elem is PanelType && elem.Name == "Wall")
@@ -583,7 +592,7 @@ namespace DORRENO.COBie.Revit.Shell
             }
         }
 
-        private bool IsParamBlank(Element e, string paramName)
+        private static bool IsParamBlank(Element e, string paramName)
         {
             Parameter p = e.LookupParameter(paramName);
             return string.IsNullOrEmpty(p == null ? string.Empty : p.AsString());
