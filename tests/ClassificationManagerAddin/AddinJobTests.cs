@@ -41,15 +41,17 @@ namespace DORRENO.Tests.ClassificationManagerAddin
 			File.WriteAllText(userFile, string.Empty);
 			doc.Application.SharedParametersFilename = userFile;
 
+			var sheets = TestWorkbook.SampleSheets();
+			var rows = sheets.Single(x => x.Name == "Parameters").Rows.ToList();
+			rows.Insert(5, new[] { "PARAM", "0b6a8e2e-1f6c-4a56-9f0e-2a1c3c4d5e03", TestWorkbook.ElementsDescription, "TEXT", null, "1", "1" });
+			var edited = TestWorkbook.Write(sheets.Select(x => x.Name == "Parameters" ? (x.Name, rows.ToArray()) : x).ToArray());
+
 			for (var run = 0; run < 2; run++)
 			{
 				// Wnd_Setup's choice: the workbook, selected among the recent ones.
 				Assert.Equal(Result.Succeeded, CmdSetup.SetupDocument(Open(doc), doc.GetXSManager(), new SetupVM(workbook)));
 				// The user edits the workbook: a new row on its Parameters sheet, which the second run reads anew.
-				var sheets = TestWorkbook.SampleSheets();
-				var rows = sheets.Single(x => x.Name == "Parameters").Rows.ToList();
-				rows.Insert(5, new[] { "PARAM", "0b6a8e2e-1f6c-4a56-9f0e-2a1c3c4d5e03", TestWorkbook.ElementsDescription, "TEXT", null, "1", "1" });
-				File.Copy(TestWorkbook.Write(sheets.Select(x => x.Name == "Parameters" ? (x.Name, rows.ToArray()) : x).ToArray()), workbook, true);
+				if (run == 0) File.Copy(edited, workbook, true);
 			}
 
 			Assert.Equal(workbook, SharedRevit.ForceXSManagerRecreate(doc).GetExcelPath());
