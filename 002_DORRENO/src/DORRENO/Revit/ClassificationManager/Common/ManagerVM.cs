@@ -446,7 +446,7 @@ namespace DORRENO.Revit.ClassificationManager.Common
                 _db.DeleteLocalCache();
                 _db.ValidateLocalPath();
             }
-            if (LoadExcelFile(_db))
+            LoadExcelFile(_db);
             {
                 SetTabEnable(_hasSpaces, _hasProducts, _hasCobie, _isFamily, _isContacts, false);
                 var targetGrp = SystemGroups.FirstOrDefault(x => x.IsEnabled && x.Function == currentFunction);
