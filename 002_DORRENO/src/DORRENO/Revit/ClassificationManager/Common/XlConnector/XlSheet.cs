@@ -100,7 +100,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
                 case CellValues.Boolean:
                     return c.CellValue.InnerText;
                 case CellValues.InlineString:
-                    return c.CellValue.InnerText;
+                    return c.InlineString?.InnerText ?? c.CellValue?.InnerText;
                 case CellValues.Date:
                     return c.CellValue.InnerText;
                 case CellValues.Error:
@@ -142,7 +142,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
             DateTime result;
             try
             {
-                result = DateTime.FromOADate(double.Parse(theCell.InnerText));
+                result = DateTime.FromOADate(double.Parse(theCell.CellValue.InnerText));
             }
             catch
             {
@@ -246,7 +246,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
             try
             {
                 MySheet.Save();
-                MyFile.StringTable.Save();
+                MyFile.StringTable?.Save();
             }
             catch (IsolatedStorageException ex)
             {
@@ -441,7 +441,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
             {
                 string theValue = forceLowerCase ? GetCellValue(c).ToLower() : GetCellValue(c);
 
-                if (string.IsNullOrEmpty(theValue))
+                if (string.IsNullOrEmpty(theValue) || theDic.ContainsKey(theValue))
                 {
                     continue;
                 }
@@ -558,10 +558,18 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
                 if (row == null)
                 {
                     row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = rowIndex };
-                    sheetData.Append(new List<DocumentFormat.OpenXml.Spreadsheet.Row>
+                    var nextRow = sheetData.Elements<DocumentFormat.OpenXml.Spreadsheet.Row>().FirstOrDefault(r => r.RowIndex != null && r.RowIndex.Value > rowIndex);
+                    if (nextRow != null)
                     {
-                        row
-                    });
+                        sheetData.InsertBefore(row, nextRow);
+                    }
+                    else
+                    {
+                        sheetData.Append(new List<DocumentFormat.OpenXml.Spreadsheet.Row>
+                        {
+                            row
+                        });
+                    }
                 }
 
                 // If there is not a cell with the specified column name, insert one.                
