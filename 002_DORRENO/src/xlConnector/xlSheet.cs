@@ -56,7 +56,7 @@ namespace xlConnector
             else if (c.DataType.Value == CellValues.Number)
                 return c.CellValue.InnerText;
             else if (c.DataType.Value == CellValues.InlineString)
-                return c.CellValue.InnerText;
+                return c.InlineString != null ? c.InlineString.InnerText : c.CellValue?.InnerText;
             else if (c.DataType.Value == CellValues.SharedString)
             {
                 var stringId = int.Parse(c.CellValue.InnerText);
@@ -153,7 +153,7 @@ namespace xlConnector
             try
             {
                 mySheet.Save();
-                myFile.StringTable.Save();
+                myFile.StringTable?.Save();
             }
             catch (IsolatedStorageException ise)
             {
@@ -287,7 +287,7 @@ namespace xlConnector
             foreach (var cell in cells.Where(x => x.CellValue != null))
             {
                 var headerValue = forceLowerCase ? GetCellValue(cell).ToLower() : GetCellValue(cell);
-                if (!string.IsNullOrEmpty(headerValue))
+                if (!string.IsNullOrEmpty(headerValue) && !headerValues.ContainsKey(headerValue))
                 {
                     headerValues.Add(headerValue, getColumn(cell.CellReference.Value));
                 }
@@ -397,7 +397,11 @@ namespace xlConnector
                 if (row == null)
                 {
                     row = new Row { RowIndex = rowIndex };
-                    sheetData.Append(row);
+                    var nextRow = sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex > rowIndex);
+                    if (nextRow != null)
+                        sheetData.InsertBefore(row, nextRow);
+                    else
+                        sheetData.Append(row);
                 }
 
                 // If there is not a cell with the specified column name, insert one.  
