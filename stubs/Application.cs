@@ -22,6 +22,13 @@ namespace Autodesk.Revit
 
 namespace Autodesk.Revit.Exceptions
 {
+    public class ArgumentException : System.ArgumentException
+    {
+        public ArgumentException(string message) : base(message)
+        {
+        }
+    }
+
     public class ModificationOutsideTransactionException : System.InvalidOperationException
     {
         public ModificationOutsideTransactionException(string message) : base(message)

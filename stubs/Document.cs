@@ -10,6 +10,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Exceptions;
+using ArgumentException = Autodesk.Revit.Exceptions.ArgumentException;
 
 namespace Autodesk.Revit.DB
 {

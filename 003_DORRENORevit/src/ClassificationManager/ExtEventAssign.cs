@@ -151,7 +151,14 @@ namespace DORRENO.Revit.ClassificationManager
         {
           if (sysCurrent.NumberIsTypeName)
           {
-            doc.FamilyManager.RenameCurrentType(currentEntry.Key);
+            try
+            {
+              doc.FamilyManager.RenameCurrentType(currentEntry.Key);
+            }
+            catch (Autodesk.Revit.Exceptions.ArgumentException e)
+            {
+              setErrors.Add(new Exception(e.Message, e));
+            }
           }
           else
           {
@@ -165,7 +172,14 @@ namespace DORRENO.Revit.ClassificationManager
 
           if (sysCurrent.DescriptionIsTypeName)
           {
-            doc.FamilyManager.RenameCurrentType(currentEntry.Description);
+            try
+            {
+              doc.FamilyManager.RenameCurrentType(currentEntry.Description);
+            }
+            catch (Autodesk.Revit.Exceptions.ArgumentException e)
+            {
+              setErrors.Add(new Exception(e.Message, e));
+            }
           }
           else
           {
@@ -225,7 +239,14 @@ namespace DORRENO.Revit.ClassificationManager
             }
             else
             {
-              numberType.Name = currentEntry.Key;
+              try
+              {
+                numberType.Name = currentEntry.Key;
+              }
+              catch (Autodesk.Revit.Exceptions.ArgumentException e)
+              {
+                setErrors.Add(new Exception(e.Message, e));
+              }
             }
           }
           else
@@ -254,7 +275,14 @@ namespace DORRENO.Revit.ClassificationManager
             }
             else
             {
-              descriptionType.Name = currentEntry.Description;
+              try
+              {
+                descriptionType.Name = currentEntry.Description;
+              }
+              catch (Autodesk.Revit.Exceptions.ArgumentException e)
+              {
+                setErrors.Add(new Exception(e.Message, e));
+              }
             }
           }
           else
