@@ -128,7 +128,7 @@ namespace DORRENO.Revit.ClassificationManager.Services.Implementation
 
                                 if (forceVerbose.Contains(externalDefinition.Name))
                                 {
-                                    binding = null;
+                                    binding = doc.Application.Create.NewInstanceBinding(CategoryUtils.BindingCategories);
                                 }
                                 else if (forceInstanceList.Contains(externalDefinition.Name))
                                 {
