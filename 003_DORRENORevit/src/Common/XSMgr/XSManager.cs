@@ -125,11 +125,23 @@ namespace DORRENO.Revit.Common.XSMgr
                 // If the Entity's not valid, we need to add one.
                 if (!myEntity.IsValid())
                 {
-                    using (Transaction t = new Transaction(RevitDoc, setTransactionName))
+                    try
                     {
-                        t.Start();
-                        AttachEntity();
-                        t.Commit();
+                        using (Transaction t = new Transaction(RevitDoc, setTransactionName))
+                        {
+                            t.Start();
+                            AttachEntity();
+                            t.Commit();
+                        }
+                    }
+                    catch
+                    {
+                        using (SubTransaction st = new SubTransaction(RevitDoc))
+                        {
+                            st.Start();
+                            AttachEntity();
+                            st.Commit();
+                        }
                     }
                     myEntity = oProjInf.GetEntity(_schema);
                 }
