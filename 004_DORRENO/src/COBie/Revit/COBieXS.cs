@@ -397,8 +397,9 @@ namespace DORRENO.COBie.Revit
                         SharedData.Log.AddLine($"Exception reading old settings: {ex2}", true);
                     }
                     mergedXmlDoc.AppendChild(newRoot);
-                    XSMgr.SetFieldData("IDList", contactIdsOld, CobieResources.TransactionName_UpgradeReferences, "Set Extensible Storage");
-                    XSMgr.SetFieldData("COBieDataStore", mergedXmlDoc.OuterXml, CobieResources.TransactionName_UpgradeSettings, "Set Extensible Storage");
+                    bool idsSaved = XSMgr.SetFieldData("IDList", contactIdsOld, CobieResources.TransactionName_UpgradeReferences, "Set Extensible Storage");
+                    bool dataSaved = XSMgr.SetFieldData("COBieDataStore", mergedXmlDoc.OuterXml, CobieResources.TransactionName_UpgradeSettings, "Set Extensible Storage");
+                    if (idsSaved && dataSaved)
                     try
                     {
                         using (Transaction tDelete = new Transaction(myDoc, CobieResources.TransactionName_DeleteOldXs))
@@ -425,7 +426,10 @@ namespace DORRENO.COBie.Revit
             if (zonesEntity.IsValid())
             {
                 string zones = zonesEntity.Get<string>(zonesSchemaOld.GetField("Zones"));
-                XSMgrZones.SetFieldData("Zones", zones, CobieResources.TransactionName_UpgradeZones, "Set Extensible Storage");
+                if (!XSMgrZones.SetFieldData("Zones", zones, CobieResources.TransactionName_UpgradeZones, "Set Extensible Storage"))
+                {
+                    return;
+                }
             }
             try
             {
