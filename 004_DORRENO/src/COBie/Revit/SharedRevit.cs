@@ -560,7 +560,7 @@ namespace DORRENO.COBie.Revit
                     {
                         try
                         {
-                            retVal = UnitUtils.ConvertFromInternalUnits(p.AsDouble(), p.Element.Document.GetUnits().GetFormatOptions(p.Definition.GetSpecTypeId()).GetSymbolTypeId());
+                            retVal = UnitUtils.ConvertFromInternalUnits(p.AsDouble(), p.Element.Document.GetUnits().GetFormatOptions(p.Definition.GetSpecTypeId()).GetUnitTypeId());
                         }
                         catch
                         {
