@@ -573,7 +573,15 @@ namespace DORRENO.COBie.Revit.Shell
                                 hasChange = true;
                             }
                         }
-                        if (hasChange) fixBindings.Add(revParam.Definition, elemBind);
+                        if (hasChange)
+                        {
+                            if (fixBindings.TryGetValue(revParam.Definition, out ElementBinding prevBind))
+                            {
+                                foreach (Category c in elemBind.Categories)
+                                    if (prevBind.Categories.Contains(c) == false) prevBind.Categories.Insert(c);
+                            }
+                            else fixBindings.Add(revParam.Definition, elemBind);
+                        }
                     }
                 }
             }
