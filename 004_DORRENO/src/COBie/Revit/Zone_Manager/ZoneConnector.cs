@@ -340,10 +340,12 @@ namespace DORRENO.COBie.Revit.Zone_Manager
                     var layers = fl.GetCompoundStructure().LayerCount;
                     if (layers > 1)
                     {
-                        for (var ii = 1; ii < fl.GetCompoundStructure().LayerCount; ii++)
+                        var structure = fl.GetCompoundStructure();
+                        for (var ii = structure.LayerCount - 1; ii >= 1; ii--)
                         {
-                            fl.GetCompoundStructure().DeleteLayer(ii);
+                            structure.DeleteLayer(ii);
                         }
+                        fl.SetCompoundStructure(structure);
                     }
                 }
 
@@ -362,11 +364,14 @@ namespace DORRENO.COBie.Revit.Zone_Manager
                 tempMaterial.Transparency = 60;
                 tempMaterial.Color = new Color(0, 255, 0);
 
-                var fs = fl.GetCompoundStructure();
-                fs.SetMaterialId(0, tempMaterial.Id);
-                fl.SetCompoundStructure(fs);
+                if (fl != null)
+                {
+                    var fs = fl.GetCompoundStructure();
+                    fs.SetMaterialId(0, tempMaterial.Id);
+                    fl.SetCompoundStructure(fs);
 
-                floorTypeDic.Add(fl.GetCompoundStructure().GetLayerWidth(0), fl);
+                    floorTypeDic.Add(fl.GetCompoundStructure().GetLayerWidth(0), fl);
+                }
 
                 trans.Commit();
             }
