@@ -148,11 +148,23 @@ namespace DORRENO.Revit.Common.XSMgr
                 var entity = addTo.GetEntity(_schema);
                 if (!entity.IsValid())
                 {
-                    using (var t = new Transaction(RevitDoc, setTransactionName))
+                    try
                     {
-                        t.Start();
-                        AttachEntity();
-                        t.Commit();
+                        using (var t = new Transaction(RevitDoc, setTransactionName))
+                        {
+                            t.Start();
+                            AttachEntity();
+                            t.Commit();
+                        }
+                    }
+                    catch
+                    {
+                        using (SubTransaction st = new SubTransaction(RevitDoc))
+                        {
+                            st.Start();
+                            AttachEntity();
+                            st.Commit();
+                        }
                     }
                     entity = addTo.GetEntity(_schema);
                 }
