@@ -44,6 +44,12 @@ namespace DORRENO.Tests.COBieCore
 			Assert.Same(vm, savedVm);
 			Assert.False(contact.HasValidationError);
 			Assert.False(vm.IsDirty);
+
+			// a removal after the save is a change to save too, and the next save takes it
+			vm.RemoveContact(contact);
+			Assert.True(vm.IsDirty);
+			Assert.True(vm.SaveCurrent());
+			Assert.False(vm.IsDirty);
 		}
 
 		[Fact]

@@ -46,7 +46,7 @@ namespace DORRENO.COBie.Core.Contacts
 		{
 			get
 			{
-				return Contacts.Any(x => x.Dirty);
+				return Contacts.Any(x => x.Dirty) || RemovedContacts.Count > 0;
 			}
 		}
 		public Exception LoadError { get; set; }
@@ -65,6 +65,7 @@ namespace DORRENO.COBie.Core.Contacts
 			{
 				c.Clean();
 			}
+			RemovedContacts.Clear();
 		}
 
 		public void CreateNewContact()
