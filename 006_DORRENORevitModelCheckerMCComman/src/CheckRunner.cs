@@ -346,7 +346,8 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             if (designOption.Count == 1)
                                 return new ElementDesignOptionFilter(designOption[0].Id, flt.Condition == FilterVM.Conditions.NotEqual);
 
-                            return new LogicalAndFilter(designOption.Select(x => new ElementDesignOptionFilter(x.Id, flt.Condition == FilterVM.Conditions.NotEqual)).Cast<ElementFilter>().ToList());
+                            var doFilters = designOption.Select(x => new ElementDesignOptionFilter(x.Id, flt.Condition == FilterVM.Conditions.NotEqual)).Cast<ElementFilter>().ToList();
+                            return flt.Condition == FilterVM.Conditions.NotEqual ? (ElementFilter)new LogicalAndFilter(doFilters) : new LogicalOrFilter(doFilters);
 
                         case FilterVM.Conditions.Contains:
                             var containOption = allDesignOptions.Where(x =>
@@ -398,7 +399,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 
                             if (startDo.Count <= 0)
                                 break;
-                            return new LogicalAndFilter(startDo);
+                            return new LogicalOrFilter(startDo);
                     }
                     break;
 
@@ -472,10 +473,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                 foundLevels = allLevels.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).ToList();
                                 break;
                             case FilterVM.Conditions.Contains:
-                                foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value) >= 0 : x.Name.Contains(flt.Value)).ToList();
+                                foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).ToList();
                                 break;
                             case FilterVM.Conditions.DoesNotContain:
-                                foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value) < 0 : !x.Name.Contains(flt.Value)).ToList();
+                                foundLevels = allLevels.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentCulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).ToList();
                                 break;
                             case FilterVM.Conditions.MatchesRegex:
                             case FilterVM.Conditions.DoesNotMatchRegex:
@@ -1003,7 +1004,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             elems = elems.Where(x => keepTypesEqual.Contains(x.Id) || keepTypesEqual.Contains(x.GetTypeId())).ToList();
                             break;
                         case FilterVM.Conditions.NotEqual:
-                            var removeTypesNotEqual = linkedElements.Where(x => flt.CaseInsensitive ? !x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name != flt.Value).Select(x => x.Id).ToList();
+                            var removeTypesNotEqual = linkedElements.Where(x => flt.CaseInsensitive ? x.Name.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) : x.Name == flt.Value).Select(x => x.Id).ToList();
                             elems = elems.Where(x => !removeTypesNotEqual.Contains(x.Id) && !removeTypesNotEqual.Contains(x.GetTypeId())).ToList();
                             break;
                         case FilterVM.Conditions.Contains:
@@ -1012,7 +1013,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                             elems = elems.Where(x => keepTypesContains.Contains(x.Id) || keepTypesContains.Contains(x.GetTypeId())).ToList();
                             break;
                         case FilterVM.Conditions.DoesNotContain:
-                            var removeTypesNotContain = linkedElements.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) < 0 : !x.Name.Contains(flt.Value)).Select(x => x.Id).ToList();
+                            var removeTypesNotContain = linkedElements.Where(x => flt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(x.Name, flt.Value, CompareOptions.IgnoreCase) >= 0 : x.Name.Contains(flt.Value)).Select(x => x.Id).ToList();
                             elems = elems.Where(x => !removeTypesNotContain.Contains(x.Id) && !removeTypesNotContain.Contains(x.GetTypeId())).ToList();
                             break;
                         case FilterVM.Conditions.MatchesRegex:
@@ -1263,17 +1264,17 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 
                         if (propVal == null && meth != null)
                         {
-                            propVal = meth.Invoke(elem, null).ToString();
+                            propVal = meth.Invoke(elem, null)?.ToString();
                         }
 
                         switch (filt.Condition)
                         {
                             case FilterVM.Conditions.Equal:
-                                if ((prop != null && filt.CaseInsensitive) ? propVal.ToString().Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal.ToString() == filt.Value)
+                                if ((prop != null && filt.CaseInsensitive) ? string.Equals(propVal?.ToString(), filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal?.ToString() == filt.Value)
                                     foundElems.Add(elem);
                                 break;
                             case FilterVM.Conditions.NotEqual:
-                                if ((prop == null || filt.CaseInsensitive) ? !propVal.ToString().Equals(filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal.ToString() != filt.Value)
+                                if ((prop == null || filt.CaseInsensitive) ? !string.Equals(propVal?.ToString(), filt.Value, StringComparison.CurrentCultureIgnoreCase) : propVal?.ToString() != filt.Value)
                                     foundElems.Add(elem);
                                 break;
                             case FilterVM.Conditions.GreaterThan:
@@ -1304,13 +1305,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
                                 }
                                 break;
                             case FilterVM.Conditions.Contains:
-                                if ((prop != null && propVal != null && filt.CaseInsensitive) ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) >= 0 : propVal.ToString().Contains(filt.Value))
+                                if ((prop != null && propVal != null && filt.CaseInsensitive) ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) >= 0 : propVal?.ToString().Contains(filt.Value) == true)
                                     foundElems.Add(elem);
                                 break;
                             case FilterVM.Conditions.DoesNotContain:
                                 if (prop != null)
                                 {
-                                    if ((propVal == null || filt.CaseInsensitive) ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) < 0 : !propVal.ToString().Contains(filt.Value))
+                                    if (propVal == null || (filt.CaseInsensitive ? CultureInfo.CurrentUICulture.CompareInfo.IndexOf(propVal.ToString(), filt.Value, CompareOptions.IgnoreCase) < 0 : !propVal.ToString().Contains(filt.Value)))
                                         foundElems.Add(elem);
                                 }
                                 break;

@@ -132,6 +132,34 @@ namespace DORRENO.Tests.ModelCheckerAddin
         }
 
         [Fact]
+        public void Run_TypeNameDesignOptionLevelAndApiFilters_KeepTheMatchingWalls()
+        {
+            var otherType = _doc.AddElement(new WallType { Name = "Generic 300" });
+            var inOptions = new[] { "Option 1", "Option 1" }.Select(x => _doc.AddElement(new Wall
+            {
+                Name = "Wall", TypeId = otherType.Id, DesignOption = _doc.AddElement(new DesignOption { Name = x })
+            }).Id.IntegerValue).ToArray();
+            var onLevel = new FilteredElementCollector(_doc).OfClass(typeof(Wall)).Where(x => x.LevelId != ElementId.InvalidElementId).Select(x => x.Id.IntegerValue);
+            int[] Walls(FilterVM.Categories category, string property, FilterVM.Conditions condition, string value)
+            {
+                var ck = new CheckVM(null) { CheckType = CheckVM.CheckTypes.Custom, ResultCondition = CheckVM.ResultConditions.FailMatchingElements };
+                ck.Filters.Add(new FilterVM(ck, "") { Property = "OST_Walls", Condition = FilterVM.Conditions.Included, Value = MCResources.Label_True });
+                ck.Filters.Add(new FilterVM(ck, "") { Category = category, Property = property, Condition = condition, Value = value, CaseInsensitive = true });
+                RunCheck.Invoke(new CheckRunner(new BatchVM(), null), new object[] { ck, _doc });
+                Assert.Null(ck.CheckResult.ErrorMessage);
+                return ck.CheckResult.ListItems.Select(x => x.ID).OrderBy(x => x).ToArray();
+            }
+
+            Assert.Equal(inOptions, Walls(FilterVM.Categories.TypeProperties, MCResources.Label_Name, FilterVM.Conditions.NotEqual, "Generic 200"));
+            Assert.Equal(inOptions, Walls(FilterVM.Categories.TypeProperties, MCResources.Label_Name, FilterVM.Conditions.DoesNotContain, "200"));
+            // an option of the same name in each option set
+            Assert.Equal(inOptions, Walls(FilterVM.Categories.DesignOption, MCResources.Label_Name, FilterVM.Conditions.Equal, "Option 1"));
+            Assert.Equal(onLevel, Walls(FilterVM.Categories.Level, MCResources.Label_Name, FilterVM.Conditions.Contains, "LEVEL"));
+            // the walls outside design options have no DesignOption to read
+            Assert.Equal(inOptions, Walls(FilterVM.Categories.ApiParameters, "DesignOption", FilterVM.Conditions.HasValue, MCResources.Label_True));
+        }
+
+        [Fact]
         public void ViewReport_ReadsBackTheReportTheRunStored_AndTellsWhenNoneIs()
         {
             Assert.Null(CmdViewReport.GetLastReport(_doc));
