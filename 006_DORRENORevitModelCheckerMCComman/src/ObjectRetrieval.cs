@@ -234,7 +234,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
             views.AddRange(new FilteredElementCollector(doc)
                 .OfClass(typeof(ViewSection)).ToList().Cast<View>().ToList());
 
-            return views;
+            return views.GroupBy(x => x.Id.IntegerValue).Select(g => g.First()).ToList();
         }
 
 
@@ -472,11 +472,15 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
             var vSectionElems = new FilteredElementCollector(doc).OfClass(typeof(ViewSection))
                 .Where(x => x.GetTypeId().IntegerValue != ElementId.InvalidElementId.IntegerValue)
                 .Select(x => x.GetTypeId().IntegerValue).ToList();
+            var sheetElems = new FilteredElementCollector(doc).OfClass(typeof(ViewSheet))
+                .Where(x => x.GetTypeId().IntegerValue != ElementId.InvalidElementId.IntegerValue)
+                .Select(x => x.GetTypeId().IntegerValue).ToList();
             var vTypes = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().ToList();
             var vAll = view3DElems;
             vAll.AddRange(viewPlanElems);
             vAll.AddRange(scheduleElems);
             vAll.AddRange(vSectionElems);
+            vAll.AddRange(sheetElems);
 
             var excludedViewTypes = new List<ViewFamily>
             {
