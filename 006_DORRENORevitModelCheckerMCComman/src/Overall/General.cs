@@ -279,20 +279,25 @@ namespace DORRENO.Revit.ModelChecker.MCCommands.Overall
             // we must setup a warning catcher and reset the values to the expected values
             f.Document.Application.FailuresProcessing += Application_FailuresProcessing;
 
-            Document fDoc = f.Document.EditFamily(f);
-            string newLocation = Path.Combine(Path.GetTempPath(), f.Name + DateTime.Now.ToFileTime() + ".rfa");
+            try
+            {
+                Document fDoc = f.Document.EditFamily(f);
+                string newLocation = Path.Combine(Path.GetTempPath(), f.Name + DateTime.Now.ToFileTime() + ".rfa");
 
-            fDoc.SaveAs(ModelPathUtils.ConvertUserVisiblePathToModelPath(newLocation),
-                new SaveAsOptions { OverwriteExistingFile = true });
+                fDoc.SaveAs(ModelPathUtils.ConvertUserVisiblePathToModelPath(newLocation),
+                    new SaveAsOptions { OverwriteExistingFile = true });
 
-            FileInfo fileInfo = new FileInfo(newLocation);
-            double kb = fileInfo.Length / 1024d;
-            fDoc.Close(false);
+                FileInfo fileInfo = new FileInfo(newLocation);
+                double kb = fileInfo.Length / 1024d;
+                fDoc.Close(false);
 
-            f.Document.Application.FailuresProcessing -= Application_FailuresProcessing;
-
-            File.Delete(newLocation);
-            return kb;
+                File.Delete(newLocation);
+                return kb;
+            }
+            finally
+            {
+                f.Document.Application.FailuresProcessing -= Application_FailuresProcessing;
+            }
         }
 
         private static void Application_FailuresProcessing(object sender, FailuresProcessingEventArgs e)
