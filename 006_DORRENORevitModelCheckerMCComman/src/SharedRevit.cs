@@ -78,7 +78,7 @@ public static class SharedRevit
 					{
 						return paramValue == flt.Value || flag;
 					}
-					return paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase);
+					return paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) || flag;
 				}
 				return false;
 			}
@@ -86,13 +86,13 @@ public static class SharedRevit
 		case FilterVM.Conditions.NotEqual:
 			if (parameter != null)
 			{
-				if (parameter.StorageType == StorageType.Double && Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) != Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5))
+				if (parameter.StorageType == StorageType.Double)
 				{
-					return true;
+					return Math.Round(double.Parse(paramValue, CultureInfo.InvariantCulture), 5) != Math.Round(double.Parse(flt.Value, CultureInfo.InvariantCulture), 5);
 				}
 				if (parameter.StorageType != StorageType.Double && flt.CaseInsensitive)
 				{
-					return !paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase);
+					return !paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) && !flag;
 				}
 				return paramValue != flt.Value && !flag;
 			}
@@ -181,9 +181,9 @@ public static class SharedRevit
 		case FilterVM.Conditions.DoesNotMatchRegex:
 		{
 			Regex regex = new Regex(flt.Value);
-			if (parameter != null && flt.Condition == FilterVM.Conditions.MatchesRegex)
+			if (flt.Condition == FilterVM.Conditions.MatchesRegex)
 			{
-				return regex.IsMatch(paramValue);
+				return parameter != null && regex.IsMatch(paramValue);
 			}
 			return !regex.IsMatch(paramValue);
 		}
@@ -221,7 +221,7 @@ public static class SharedRevit
 		{
 			return null;
 		}
-		return property.GetValue(e, null).ToString();
+		return property.GetValue(e, null)?.ToString() ?? string.Empty;
 	}
 
 	public static BuiltInCategory GetBic(string filterValue, Document revDoc)
