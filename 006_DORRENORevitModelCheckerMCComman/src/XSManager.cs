@@ -116,6 +116,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
             if (otherSchema != null)
             {
                 _schema = otherSchema;
+
+                // convert the old extensible storage configuration if this document has no data storage yet
+                if (GetDataStorage() == null)
+                {
+                    CheckPreviousVersionUpgrade();
+                }
             }
             else
             {

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
 using BIT.GraphicElements;
 using DORRENO.Revit.ModelChecker.MCCommands;
@@ -192,6 +193,27 @@ namespace DORRENO.Tests.ModelCheckerAddin
             Assert.Equal("False", Check(next, "Walls without mark").UserDefinedFilters.Single().Value);
             Assert.False(next.AreAnyDirty());
             Assert.Empty(_shown);
+        }
+
+        [Fact]
+        public void Configure_ChecksetPathTheOldVersionStored_IsReadAlsoInTheSecondModelOfTheSession()
+        {
+            new XSManager(new Document(Path.Combine(_dir, "First.rvt")));
+            var builder = new SchemaBuilder(new Guid("57b85df3-1346-4183-8d82-c0dc6d29f443"));
+            builder.AddSimpleField("ConfigPath", typeof(string));
+            builder.AddSimpleField("LastReport", typeof(string));
+            var entity = new Entity(builder.Finish());
+            entity.Set("ConfigPath", ModelCheckerTests.Fixture);
+            entity.Set("LastReport", string.Empty);
+            using (var t = new Transaction(_doc, "Old version"))
+            {
+                t.Start();
+                _doc.ProjectInformation.SetEntity(entity);
+                t.Commit();
+            }
+
+            Assert.Equal(ModelCheckerTests.Fixture, SharedRevit.GetConfigurationWithLocalChecks(_doc, out var result).FilePath);
+            Assert.Equal(Result.Succeeded, result);
         }
 
         [Fact]
