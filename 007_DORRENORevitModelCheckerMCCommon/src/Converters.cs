@@ -115,7 +115,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
             {
                 case FilterVM.ValidationTypes.Integer:
                     if (!int.TryParse(sVal, NumberStyles.Integer, CultureInfo.CurrentCulture, out _))
-                        return MCResources.Warning_Converters_ConversionError;
+                        return DependencyProperty.UnsetValue;
                     return sVal;
                 case FilterVM.ValidationTypes.Length:
                     var useMetric = SharedData.UseMetric;
@@ -135,22 +135,22 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                     if (useMetric)
                     {
                         if (!UnitConverter.GetDecimalFeetFromMetric(sVal, out double res))
-                            return MCResources.Warning_Converters_ConversionError;
+                            return DependencyProperty.UnsetValue;
                         return res.ToString(CultureInfo.InvariantCulture);
                     }
 
                     if (!UnitConverter.GetDecimalFeetFromImperial(sVal, out double res2))
-                        return MCResources.Warning_Converters_ConversionError;
+                        return DependencyProperty.UnsetValue;
 
                     return res2.ToString(CultureInfo.InvariantCulture);
                 case FilterVM.ValidationTypes.None:
                     return sVal;
                 case FilterVM.ValidationTypes.Numeric:
                     if (!double.TryParse(sVal, NumberStyles.Any, CultureInfo.CurrentCulture, out _))
-                        return MCResources.Warning_Converters_ConversionError;
+                        return DependencyProperty.UnsetValue;
                     return sVal;
                 default:
-                    return MCResources.Warning_Converters_ConversionError;
+                    return DependencyProperty.UnsetValue;
             }
         }
 
