@@ -188,12 +188,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
             var html = @"Version:0.9" + "\n"; //Version of clipboard format
             html += @"StartHTML:0000046" + "\n";
 
-            var length = standardHTML.Length;
+            var length = standardHTML.Length + 46;
             var lengthText = length.ToString();
-            do
+            while (lengthText.Length < 7)
             {
                 lengthText = "0" + lengthText;
-            } while (lengthText.Length < 7);
+            }
 
             html += @"EndHTML:" + lengthText + "\n";
             html += standardHTML;
