@@ -366,10 +366,10 @@ namespace DORRENO.Revit.ModelChecker.MCCommon {
         wholeInches = FractionalInches(decInches);
       }
       if (wholeInches == "12") {
-        wholeFeet++;
+        wholeFeet += isNeg ? -1 : 1;
         wholeInches = "0";
       }
-      return wholeFeet + "'-" + wholeInches + "\"";
+      return (isNeg && wholeFeet == 0 && wholeInches != "0" ? "-" : "") + wholeFeet + "'-" + wholeInches + "\"";
     }
 
     /// <summary>
@@ -530,7 +530,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon {
       case Units.Meters:
         return .3048;
       case Units.Decimenters:
-        return .03048;
+        return 3.048;
       case Units.SquareFeet:
         return 1.0;
       case Units.SquareInches:
@@ -564,9 +564,9 @@ namespace DORRENO.Revit.ModelChecker.MCCommon {
       case Units.Degrees:
         return 1;
       case Units.Radians:
-        return 57.2958;
+        return Math.PI / 180;
       case Units.Grads:
-        return 0.9;
+        return 400.0 / 360;
       }
     }
   }
