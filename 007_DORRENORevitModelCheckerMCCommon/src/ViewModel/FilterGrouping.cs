@@ -72,8 +72,8 @@ public class FilterGrouping {
 
         var c = new XElement("Span", SecurityElement.Escape(SharedData.GetConditionDisplay(f.Condition)));
 
-        var v = new XElement("Span") { Value = SecurityElement.Escape(f.DisplayText)?.
-            Replace("&apos;", "'").Replace("&quot;", "\"") ?? throw new InvalidOperationException("Security element returned null for Condition") };
+        var v = new XElement("Span") { Value = f.DisplayText ??
+            throw new InvalidOperationException("Security element returned null for Condition") };
         v.Add(new XAttribute("Foreground", "Blue"));
         return string.Join(" ", ca, p, c, v);
     }
