@@ -150,7 +150,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon {
                     MCResources.Warning_OldVersionTitle,
                     MCResources.Warning_OldVersionText,
                     AutodeskMessagebox.AutodeskMessageboxImages.Warning,
-                     new List<AutodeskMessagebox.AutodeskMessageboxResults>() { AutodeskMessagebox.AutodeskMessageboxResults.Cancel, AutodeskMessagebox.AutodeskMessageboxResults.OK }) ==
+                     new List<AutodeskMessagebox.AutodeskMessageboxResults>() { AutodeskMessagebox.AutodeskMessageboxResults.Cancel, AutodeskMessagebox.AutodeskMessageboxResults.OK }) !=
                     AutodeskMessagebox.AutodeskMessageboxResults.OK) {
                     return;
                 }
