@@ -136,7 +136,7 @@ namespace DORRENO.Revit.ModelChecker.MCCommon
                 string cfgImage = nd.Attributes["ConfigImage"]?.Value;
                 result.SetCachedConfig (cfgName, cfgDate, cfgAuthor, cfgDesc, cfgImage);
             }
-            if (nd.ChildNodes[0].Name == "Heading")
+            if (nd.ChildNodes.Count == 0 || nd.ChildNodes[0].Name == "Heading")
             {
                 foreach (XmlNode headerNode in nd.ChildNodes)
                 {
