@@ -74,7 +74,14 @@ namespace DORRENO.Revit.ModelChecker.MCConfigurator
 
         private void Exec_AdditionalResources(object sender, ExecutedRoutedEventArgs e)
         {
-            Process.Start(Utility.AddLanguageArgument("https://www.interop-tools.example/modelcheckerconfigurator.php"));
+            try
+            {
+                Process.Start(Utility.AddLanguageArgument("https://www.interop-tools.example/modelcheckerconfigurator.php"));
+            }
+            catch (Exception exception)
+            {
+                AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_ErrorStartingLink, exception.Message, AutodeskMessagebox.AutodeskMessageboxImages.Error);
+            }
         }
 
         private void Exec_About(object sender, ExecutedRoutedEventArgs e)
