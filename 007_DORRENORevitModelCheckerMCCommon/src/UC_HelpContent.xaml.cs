@@ -67,7 +67,12 @@ namespace DORRENO.Revit.ModelChecker.MCCommon {
         }
 
         private void Exec_AdditionalResources(object sender, ExecutedRoutedEventArgs e) {
-            Process.Start(Utility.AddLanguageArgument("https://www.checker-site.example/modelchecker.php"));
+            try {
+                Process.Start(Utility.AddLanguageArgument("https://www.checker-site.example/modelchecker.php"));
+            } catch (Exception ex) {
+                AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_ErrorStartingLink, ex.Message, AutodeskMessagebox.AutodeskMessageboxImages.Warning, null, AutodeskMessagebox.AutodeskMessageboxResults.Yes);
+                return;
+            }
         }
 
 
