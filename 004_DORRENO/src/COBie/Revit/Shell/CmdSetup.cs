@@ -220,7 +220,7 @@ namespace DORRENO.COBie.Revit.Shell
             }
 
             //check that the needed bindings are actually bound..
-            //per issue #80-COBie2.4ExporterUnableToReadAssetIdentifierParameter this can be failed bindings
+            //this can be failed bindings, which leave the exporter unable to read the asset identifier parameter
             if (!CheckCategoryBindings(app, out List<string> failedBindings))
             {
                 AutodeskMessagebox.Show(CobieResources.Application_Title_Short,
