@@ -59,10 +59,10 @@ public static class SharedRevit
 		{
 			parameter = GetParameter(flt.Property, e);
 		}
-		List<string> list = new List<string> { MCResources.Label_Yes.ToLower(), MCResources.Label_True.ToLower(), "1" };
-		List<string> list2 = new List<string> { MCResources.Label_No.ToLower(), MCResources.Label_False.ToLower(), "0" };
+		List<string> trueLabels = new List<string> { MCResources.Label_Yes.ToLower(), MCResources.Label_True.ToLower(), "1" };
+		List<string> falseLabels = new List<string> { MCResources.Label_No.ToLower(), MCResources.Label_False.ToLower(), "0" };
 		string paramValue = GetParamValue(parameter, getElemNameForIdParams: true, returnValueStringIfAvailable: false, doc);
-		bool flag = (paramValue == "1" && list.Contains(flt.Value.ToLower())) || (paramValue == "0" && list2.Contains(flt.Value.ToLower()));
+		bool matchesBooleanLabel = (paramValue == "1" && trueLabels.Contains(flt.Value.ToLower())) || (paramValue == "0" && falseLabels.Contains(flt.Value.ToLower()));
 		switch (flt.Condition)
 		{
 		case FilterVM.Conditions.Equal:
@@ -76,9 +76,9 @@ public static class SharedRevit
 				{
 					if (!flt.CaseInsensitive)
 					{
-						return paramValue == flt.Value || flag;
+						return paramValue == flt.Value || matchesBooleanLabel;
 					}
-					return paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) || flag;
+					return paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) || matchesBooleanLabel;
 				}
 				return false;
 			}
@@ -92,9 +92,9 @@ public static class SharedRevit
 				}
 				if (parameter.StorageType != StorageType.Double && flt.CaseInsensitive)
 				{
-					return !paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) && !flag;
+					return !paramValue.Equals(flt.Value, StringComparison.CurrentCultureIgnoreCase) && !matchesBooleanLabel;
 				}
-				return paramValue != flt.Value && !flag;
+				return paramValue != flt.Value && !matchesBooleanLabel;
 			}
 			return false;
 		case FilterVM.Conditions.GreaterThan:
@@ -189,13 +189,13 @@ public static class SharedRevit
 		}
 		case FilterVM.Conditions.MatchesParameter:
 		{
-			Parameter parameter2 = GetParameter(flt.Value, e);
-			return parameter != null && parameter2 != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) == GetParamValue(parameter2, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);
+			Parameter otherParameter = GetParameter(flt.Value, e);
+			return parameter != null && otherParameter != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) == GetParamValue(otherParameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);
 		}
 		case FilterVM.Conditions.DoesNotMatchParameter:
 		{
-			Parameter parameter2 = GetParameter(flt.Value, e);
-			return parameter != null && parameter2 != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) != GetParamValue(parameter2, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);
+			Parameter otherParameter = GetParameter(flt.Value, e);
+			return parameter != null && otherParameter != null && GetParamValue(parameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc) != GetParamValue(otherParameter, getElemNameForIdParams: false, returnValueStringIfAvailable: false, doc);
 		}
 		default:
 			return false;
@@ -368,10 +368,10 @@ public static class SharedRevit
 			result = Result.Failed;
 			return null;
 		}
-		string fieldData = xSManager.GetFieldData("ConfigPath");
-		if (!string.IsNullOrEmpty(fieldData) && !SharedData.DoesFileExist(fieldData))
+		string configPath = xSManager.GetFieldData("ConfigPath");
+		if (!string.IsNullOrEmpty(configPath) && !SharedData.DoesFileExist(configPath))
 		{
-			if (AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_NoConfigTitle, string.Format(MCResources.Warning_PreviousConfigNotFound, fieldData), AutodeskMessagebox.AutodeskMessageboxImages.Warning, new List<AutodeskMessagebox.AutodeskMessageboxResults>
+			if (AutodeskMessagebox.Show(MCResources.Application_Title_Short, MCResources.Warning_NoConfigTitle, string.Format(MCResources.Warning_PreviousConfigNotFound, configPath), AutodeskMessagebox.AutodeskMessageboxImages.Warning, new List<AutodeskMessagebox.AutodeskMessageboxResults>
 			{
 				AutodeskMessagebox.AutodeskMessageboxResults.Yes,
 				AutodeskMessagebox.AutodeskMessageboxResults.No
@@ -380,18 +380,18 @@ public static class SharedRevit
 				result = Result.Cancelled;
 				return null;
 			}
-			fieldData = SharedData.SetupInfo.DefaultConfig;
+			configPath = SharedData.SetupInfo.DefaultConfig;
 		}
-		if (string.IsNullOrEmpty(fieldData))
+		if (string.IsNullOrEmpty(configPath))
 		{
-			fieldData = SharedData.SetupInfo.DefaultConfig;
+			configPath = SharedData.SetupInfo.DefaultConfig;
 		}
 		result = Result.Succeeded;
-		if (string.IsNullOrEmpty(fieldData))
+		if (string.IsNullOrEmpty(configPath))
 		{
 			return null;
 		}
-		ConfigurationVM configurationVM = new ConfigurationVM(fieldData);
+		ConfigurationVM configurationVM = new ConfigurationVM(configPath);
 		RunStateManager.SetRunState(doc, configurationVM);
 		configurationVM.CleanAll();
 		return configurationVM;
