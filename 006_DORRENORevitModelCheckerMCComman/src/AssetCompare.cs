@@ -7,13 +7,7 @@ public class AssetCompare : IEqualityComparer<Asset>
 {
 	public bool Equals(Asset x, Asset y)
 	{
-		AssetType? assetType = x?.AssetType;
-		AssetType? assetType2 = y?.AssetType;
-		if ((assetType.GetValueOrDefault() == assetType2.GetValueOrDefault()) & (assetType != null == (assetType2 != null)))
-		{
-			return x?.Name == y?.Name;
-		}
-		return false;
+		return x?.AssetType == y?.AssetType && x?.Name == y?.Name;
 	}
 
 	public int GetHashCode(Asset obj)

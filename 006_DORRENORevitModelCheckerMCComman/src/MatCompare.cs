@@ -7,9 +7,7 @@ public class MatCompare : IEqualityComparer<Material>
 {
 	public bool Equals(Material x, Material y)
 	{
-		int? integerValue = x?.Id.IntegerValue;
-		int? integerValue2 = y?.Id.IntegerValue;
-		return (integerValue.GetValueOrDefault() == integerValue2.GetValueOrDefault()) & (integerValue != null == (integerValue2 != null));
+		return x?.Id.IntegerValue == y?.Id.IntegerValue;
 	}
 
 	public int GetHashCode(Material obj)
