@@ -72,24 +72,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 {
                     return string.Empty;
                 }
-                try
-                {
-                    using (Transaction t = new Transaction(RevitDoc, transactionName))
-                    {
-                        t.Start();
-                        AttachEntity();
-                        t.Commit();
-                    }
-                }
-                catch 
-                {
-                    using (SubTransaction st = new SubTransaction(RevitDoc))
-                    {
-                        st.Start();
-                        AttachEntity();
-                        st.Commit();
-                    }
-                }
+                AttachEntity(transactionName);
                 myEntity = oProjInf.GetEntity(_schema);
             }
 
@@ -125,24 +108,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 // If the Entity's not valid, we need to add one.
                 if (!myEntity.IsValid())
                 {
-                    try
-                    {
-                        using (Transaction t = new Transaction(RevitDoc, setTransactionName))
-                        {
-                            t.Start();
-                            AttachEntity();
-                            t.Commit();
-                        }
-                    }
-                    catch
-                    {
-                        using (SubTransaction st = new SubTransaction(RevitDoc))
-                        {
-                            st.Start();
-                            AttachEntity();
-                            st.Commit();
-                        }
-                    }
+                    AttachEntity(setTransactionName);
                     myEntity = oProjInf.GetEntity(_schema);
                 }
 
@@ -245,6 +211,29 @@ namespace DORRENO.Revit.Common.XSMgr
             else
             {
                 _schema = schemaThis;
+            }
+        }
+
+        // Attaches the entity in a transaction of its own, or in a sub-transaction of the one already open.
+        private void AttachEntity(string transactionName)
+        {
+            try
+            {
+                using (Transaction t = new Transaction(RevitDoc, transactionName))
+                {
+                    t.Start();
+                    AttachEntity();
+                    t.Commit();
+                }
+            }
+            catch
+            {
+                using (SubTransaction st = new SubTransaction(RevitDoc))
+                {
+                    st.Start();
+                    AttachEntity();
+                    st.Commit();
+                }
             }
         }
 

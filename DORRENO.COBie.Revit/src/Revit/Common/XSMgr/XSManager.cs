@@ -101,24 +101,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 {
                     return string.Empty;
                 }
-                try
-                {
-                    using (var t = new Transaction(RevitDoc, transactionName))
-                    {
-                        t.Start();
-                        AttachEntity();
-                        t.Commit();
-                    }
-                }
-                catch
-                {
-                    using (SubTransaction st = new SubTransaction(RevitDoc))
-                    {
-                        st.Start();
-                        AttachEntity();
-                        st.Commit();
-                    }
-                }
+                AttachEntity(transactionName);
                 entity = addTo.GetEntity(_schema);
             }
             return entity.Get<string>(_schema.GetField(fieldName));
@@ -148,24 +131,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 var entity = addTo.GetEntity(_schema);
                 if (!entity.IsValid())
                 {
-                    try
-                    {
-                        using (var t = new Transaction(RevitDoc, setTransactionName))
-                        {
-                            t.Start();
-                            AttachEntity();
-                            t.Commit();
-                        }
-                    }
-                    catch
-                    {
-                        using (SubTransaction st = new SubTransaction(RevitDoc))
-                        {
-                            st.Start();
-                            AttachEntity();
-                            st.Commit();
-                        }
-                    }
+                    AttachEntity(setTransactionName);
                     entity = addTo.GetEntity(_schema);
                 }
 
@@ -262,6 +228,29 @@ namespace DORRENO.Revit.Common.XSMgr
             else
             {
                 _schema = schema;
+            }
+        }
+
+        // Attaches the entity in a transaction of its own, or in a sub-transaction of the one already open.
+        private void AttachEntity(string transactionName)
+        {
+            try
+            {
+                using (var t = new Transaction(RevitDoc, transactionName))
+                {
+                    t.Start();
+                    AttachEntity();
+                    t.Commit();
+                }
+            }
+            catch
+            {
+                using (SubTransaction st = new SubTransaction(RevitDoc))
+                {
+                    st.Start();
+                    AttachEntity();
+                    st.Commit();
+                }
             }
         }
 
