@@ -151,14 +151,7 @@ namespace DORRENO.Revit.ClassificationManager
         {
           if (sysCurrent.NumberIsTypeName)
           {
-            try
-            {
-              doc.FamilyManager.RenameCurrentType(currentEntry.Key);
-            }
-            catch (Autodesk.Revit.Exceptions.ArgumentException e)
-            {
-              setErrors.Add(new Exception(e.Message, e));
-            }
+            Rename(() => doc.FamilyManager.RenameCurrentType(currentEntry.Key), setErrors);
           }
           else
           {
@@ -172,14 +165,7 @@ namespace DORRENO.Revit.ClassificationManager
 
           if (sysCurrent.DescriptionIsTypeName)
           {
-            try
-            {
-              doc.FamilyManager.RenameCurrentType(currentEntry.Description);
-            }
-            catch (Autodesk.Revit.Exceptions.ArgumentException e)
-            {
-              setErrors.Add(new Exception(e.Message, e));
-            }
+            Rename(() => doc.FamilyManager.RenameCurrentType(currentEntry.Description), setErrors);
           }
           else
           {
@@ -239,14 +225,7 @@ namespace DORRENO.Revit.ClassificationManager
             }
             else
             {
-              try
-              {
-                numberType.Name = currentEntry.Key;
-              }
-              catch (Autodesk.Revit.Exceptions.ArgumentException e)
-              {
-                setErrors.Add(new Exception(e.Message, e));
-              }
+              Rename(() => numberType.Name = currentEntry.Key, setErrors);
             }
           }
           else
@@ -275,14 +254,7 @@ namespace DORRENO.Revit.ClassificationManager
             }
             else
             {
-              try
-              {
-                descriptionType.Name = currentEntry.Description;
-              }
-              catch (Autodesk.Revit.Exceptions.ArgumentException e)
-              {
-                setErrors.Add(new Exception(e.Message, e));
-              }
+              Rename(() => descriptionType.Name = currentEntry.Description, setErrors);
             }
           }
           else
@@ -301,6 +273,19 @@ namespace DORRENO.Revit.ClassificationManager
             }
           }
         }
+      }
+    }
+
+    // A type renamed to a name that another type has throws; that is reported, and the other values are still set.
+    private static void Rename(Action rename, List<Exception> setErrors)
+    {
+      try
+      {
+        rename();
+      }
+      catch (Autodesk.Revit.Exceptions.ArgumentException e)
+      {
+        setErrors.Add(new Exception(e.Message, e));
       }
     }
 
