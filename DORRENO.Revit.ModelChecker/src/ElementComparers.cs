@@ -90,7 +90,8 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 		}
 		public int GetHashCode(Element obj)
 		{
-			return obj.Id.IntegerValue;
+			//Elements at one location have other ids; the hash only tells curve locations from the others, which never match them.
+			return obj.Location is LocationCurve ? 1 : 0;
 		}
 
 		/// <summary>
@@ -122,8 +123,13 @@ namespace DORRENO.Revit.ModelChecker.MCCommands
 				return false;
 			}
 			SpatialElementBoundaryOptions boundaryOptions = new SpatialElementBoundaryOptions();
-			IList<BoundarySegment> boundaryA = spaceX.GetBoundarySegments(boundaryOptions)[0];
-			IList<BoundarySegment> boundaryB = spaceY.GetBoundarySegments(boundaryOptions)[0];
+			IList<BoundarySegment> boundaryA = spaceX.GetBoundarySegments(boundaryOptions).FirstOrDefault() ?? new List<BoundarySegment>();
+			IList<BoundarySegment> boundaryB = spaceY.GetBoundarySegments(boundaryOptions).FirstOrDefault() ?? new List<BoundarySegment>();
+			//An unplaced space has no boundary: it only matches another one without boundary.
+			if (boundaryA.Count == 0)
+			{
+				return boundaryB.Count == 0;
+			}
 			foreach (BoundarySegment segA in boundaryA)
 			{
 				bool hasMatch = boundaryB.Any(segB => segA.GetCurve().Intersect(segB.GetCurve()) == SetComparisonResult.Equal);

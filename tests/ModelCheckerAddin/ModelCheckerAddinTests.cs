@@ -161,6 +161,26 @@ namespace DORRENO.Tests.ModelCheckerAddin
         }
 
         [Fact]
+        public void Run_LocationRedundancyFilter_KeepsTheUnplacedRoomsOfOneLevel()
+        {
+            var office = new FilteredElementCollector(_doc).OfClass(typeof(Room)).Single();
+            var store = _doc.AddElement(new Room { Name = "Store", LevelId = office.LevelId });
+            _doc.AddElement(new Room { Name = "Hall", LevelId = office.LevelId }).AddBoundaryLoop(new XYZ(0, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0));
+            var ck = new CheckVM(null) { CheckType = CheckVM.CheckTypes.Custom, ResultCondition = CheckVM.ResultConditions.FailMatchingElements };
+            ck.Filters.Add(new FilterVM(ck, "") { Property = "OST_Rooms", Condition = FilterVM.Conditions.Included, Value = MCResources.Label_True });
+            ck.Filters.Add(new FilterVM(ck, "") { Category = FilterVM.Categories.Redundant, Property = MCResources.Label_Location, Value = MCResources.Label_True });
+
+            RunCheck.Invoke(new CheckRunner(new BatchVM(), null), new object[] { ck, _doc });
+
+            Assert.Null(ck.CheckResult.ErrorMessage);
+            Assert.Equal(new[] { office.Id.IntegerValue, store.Id.IntegerValue }, ck.CheckResult.ListItems.Select(x => x.ID).OrderBy(x => x));
+            // two walls on one line are one location, also in a hash-based set
+            var line = Line.CreateBound(new XYZ(0, 0, 0), new XYZ(10, 0, 0));
+            var walls = new[] { new Wall { Location = new LocationCurve(line) }, new Wall { Location = new LocationCurve(line) } };
+            Assert.Single(walls.Select(x => _doc.AddElement(x)).Distinct(new ElementComparerLocation()));
+        }
+
+        [Fact]
         public void ViewReport_ReadsBackTheReportTheRunStored_AndTellsWhenNoneIs()
         {
             Assert.Null(CmdViewReport.GetLastReport(_doc));
