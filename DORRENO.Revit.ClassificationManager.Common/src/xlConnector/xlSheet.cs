@@ -158,6 +158,7 @@ namespace xlConnector
             catch (IsolatedStorageException ise)
             {
                 _storageException = ise;
+                throw;
             }
         }
 

@@ -251,6 +251,7 @@ namespace DORRENO.Revit.ClassificationManager.Common.XlConnector
             catch (IsolatedStorageException ex)
             {
                 _storageException = ex;
+                throw;
             }
         }
 
