@@ -19,7 +19,7 @@ namespace DORRENO.Tests.ClassificationManager
 		public const string ElementsDescription = "Classification.Elements.Description";
 		public const string SpaceNumber = "Classification.Spaces.Number";
 
-		/// <summary>Two element systems mapped to each other, a space system, instructions and the parameters.</summary>
+		/// <summary>Two element systems mapped to each other, a space system (with two headings of one name), instructions and the parameters.</summary>
 		public static (string Name, string[][] Rows)[] SampleSheets() => new[]
 		{
 			("Instructions", new[] { new[] { "How to fill in this workbook" } }),
@@ -44,7 +44,7 @@ namespace DORRENO.Tests.ClassificationManager
 			("Spaces", new[]
 			{
 				new[] { "Title", "Spaces" }, null, null, new[] { "Function", "space" }, new[] { "Number", SpaceNumber }, null, null,
-				new[] { "Number", "Description" }, new[] { "SL_20", "Rooms" }
+				new[] { "Number", "Description", "Notes", "Notes" }, new[] { "SL_20", "Rooms" }
 			}),
 			("Parameters", new[]
 			{
